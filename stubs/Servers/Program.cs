@@ -1,0 +1,46 @@
+// Stands in for the game's servers: starts the loopback web proxy (and, later, the game server).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+static class Program
+{
+    // Where cdn.example/BFluffy/<file> is looked up before www/, relative to the repo root.
+    static readonly string[] ResDirs =
+    {
+        "003_WeatherMaker/AssetBundles",
+        "003_WeatherMaker/Lua",
+        "003_WeatherMaker/Resources/BinConfigData",
+        "002_HotFixProject/bin/Debug/net10.0",
+    };
+
+    // Servers [--port N] [--res DIR]...   (port also from env SERVERS_WEB_PORT; 0 or none: a free port)
+    static void Main(string[] args)
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "ca", "ca.pem")))
+            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)) ?? throw new Exception("stubs/Servers not found");
+        string repo = Path.GetFullPath(Path.Combine(dir, "..", ".."));
+
+        int port = int.TryParse(Environment.GetEnvironmentVariable("SERVERS_WEB_PORT"), out int p) ? p : 0;
+        var res = new List<string>();
+        for (int i = 0; i < args.Length; i += 2)
+        {
+            if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            else if (args[i] == "--res") res.Add(Path.GetFullPath(args[i + 1]));
+            else throw new ArgumentException("unknown option " + args[i]);
+        }
+        if (res.Count == 0)
+            foreach (string d in ResDirs) res.Add(Path.Combine(repo, d));
+
+        port = WebProxy.Start(dir, res.ToArray(), port);
+        Console.WriteLine("proxy http://127.0.0.1:" + port);
+
+        // ---- game server stand-in (KCP on UDP, at the address in www/cdn.example/BFluffy/RoutePort.txt) ----
+        // GameServer.Start(...);
+        // -------------------------------------------------------------------------------------------------
+
+        Thread.Sleep(Timeout.Infinite);
+    }
+}
