@@ -3,8 +3,6 @@ using UnityEngine;
 using XLua;
 using MELNOTIX;
 using System.Net.Sockets;
-using Debuger;
-using Debuger.Base;
 using System.Threading;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,3 @@
-using Debuger;
 using MELNOTIX;
 using System;
 using System.Text.RegularExpressions;

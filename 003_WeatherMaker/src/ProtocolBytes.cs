@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using UnityEngine;
-using Debuger;
 using LitJson;
 using XLua;
 using System.Linq;
@@ -162,11 +161,11 @@ public class ProtocolBytes
         {
             return 0;
         }
-        if (bytes.Length < start + 4)
+        if (bytes.Length < start + 2)
         {
             return 0;
         }
-        end = start + 4;
+        end = start + 2;
         return BitConverter.ToInt16(bytes, start);
     }
     /// <summary>
