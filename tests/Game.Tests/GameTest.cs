@@ -25,6 +25,21 @@ namespace Game.Tests
             Application.logMessageReceived += (text, stack, type) => { lock (Logs) Logs.Add(type + ": " + text); };
         }
 
+        /// <summary>A new GameObject carrying a new T.</summary>
+        protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+
+        /// <summary>Puts what the update check would have downloaded into persistentDataPath: the bundles, the Lua,
+        /// StoryList.bytes and the hot-fix DLLs from the build.</summary>
+        protected void InstallResources()
+        {
+            foreach (string dir in new[] { "003_WeatherMaker/AssetBundles", "003_WeatherMaker/Lua", "003_WeatherMaker/Resources/BinConfigData" })
+                if (Directory.Exists(Path.Combine(RepoRoot, dir)))
+                    foreach (string f in Directory.GetFiles(Path.Combine(RepoRoot, dir)))
+                        File.Copy(f, Path.Combine(Persistent, Path.GetFileName(f)), true);
+            foreach (string f in new[] { "ExcelData.dll", "HotFix_Project.dll", "HotFix_Project.pdb" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, f), Path.Combine(Persistent, f), true);
+        }
+
         public virtual void Dispose()
         {
             Host.Reset(Persistent);
