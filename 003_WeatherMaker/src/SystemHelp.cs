@@ -908,7 +908,7 @@ public class SystemHelp : MonoBehaviour
 
         var node = Library; //把Library设置为Node（节点）
         List<int> cacheIndex = new List<int>();
-        int currIndex = 0;
+        int currIndex = -1;
 
         for (int i = 0; i < text.Length; i++)
         {
@@ -940,7 +940,6 @@ public class SystemHelp : MonoBehaviour
                     cacheIndex.Clear();
                     node = Library;
                     currIndex = i;
-                    currIndex++;
                 }
                 else
                 {
