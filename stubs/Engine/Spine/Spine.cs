@@ -67,7 +67,7 @@ namespace Spine
     {
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
         public delegate void TrackEntryEventDelegate(TrackEntry trackEntry, Event e);
-        public event TrackEntryDelegate Start, Complete, End;
+        public event TrackEntryDelegate Complete;
         public event TrackEntryEventDelegate Event;
         public AnimationStateData Data { get; }
         readonly Dictionary<int, TrackEntry> tracks = new Dictionary<int, TrackEntry>();
@@ -77,13 +77,9 @@ namespace Spine
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             Animation a = Data.SkeletonData.FindAnimation(animationName) ?? throw new ArgumentException("Animation not found: " + animationName, nameof(animationName));
-            if (tracks.TryGetValue(trackIndex, out TrackEntry old)) End?.Invoke(old);
-            var entry = new TrackEntry { Animation = a, TrackIndex = trackIndex, Loop = loop };
-            tracks[trackIndex] = entry;
-            Start?.Invoke(entry);
-            return entry;
+            return tracks[trackIndex] = new TrackEntry { Animation = a, TrackIndex = trackIndex, Loop = loop };
         }
-        public void ClearTracks() { foreach (var e in tracks.Values.ToList()) End?.Invoke(e); tracks.Clear(); }
+        public void ClearTracks() => tracks.Clear();
         public void Apply(Skeleton skeleton) { }
 
         internal void Update(float delta)
@@ -100,7 +96,7 @@ namespace Spine
                     foreach (EventData ev in e.Animation.Events)
                     {
                         float at = pass * d + ev.Time;
-                        if (at >= before && at < after) Event?.Invoke(e, new Event(ev));
+                        if (at >= before && at < after && GetCurrent(e.TrackIndex) == e) Event?.Invoke(e, new Event(ev));
                     }
                     float end = (pass + 1) * d;
                     if (end > before && end <= after)
@@ -146,10 +142,11 @@ namespace Spine.Unity
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName = "default";
-        public string AnimationName;
         public float timeScale = 1f;
-        Skeleton skeletonValue;
-        AnimationState stateValue;
+        [NonSerialized] Skeleton skeletonValue;
+        [NonSerialized] AnimationState stateValue;
+        /// <summary>The animation playing on track 0.</summary>
+        public string AnimationName => stateValue?.GetCurrent(0)?.Animation.Name;
         public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
         public Skeleton Skeleton => skeletonValue;
         public Skeleton skeleton => skeletonValue;
@@ -167,7 +164,6 @@ namespace Spine.Unity
             skeletonValue = new Skeleton(data);
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeletonValue.SetSkin(initialSkinName);
             stateValue = new AnimationState(new AnimationStateData(data));
-            stateValue.Start += e => AnimationName = e.Animation.Name;
         }
 
         void Update() => stateValue?.Update(Time.deltaTime * timeScale);

@@ -29,6 +29,7 @@ namespace XLua
 
         public LuaEnv()
         {
+            UserData.RegistrationPolicy = MoonSharp.Interpreter.Interop.InteropRegistrationPolicy.Automatic; // C# objects reach Lua as userdata
             script = new Script(CoreModules.Preset_Complete);
             script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
             script.Options.ScriptLoader = new Loader(this);
