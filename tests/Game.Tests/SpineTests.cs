@@ -33,6 +33,8 @@ function CallBackSpineEvent(info, ani, ev) print('lua event ' .. (info and info.
             Host.Frame();
         }
 
+        public override void Dispose() { AddLuaScript.luaEnv = null; base.Dispose(); }
+
         string[] Lua => Logs.Where(l => l.StartsWith("Log: lua ")).Select(l => l.Substring(9)).ToArray();
 
         BattleSpineEvent Role(bool isPlayer, string name, string skin)
