@@ -27,11 +27,11 @@ namespace HotFix_Project
 
                 if (SceneManager.GetActiveScene().name == _LoadSceneName.ToString())
                 {
-                    // The flag and target are cleared before LoadSceneOver runs, so completion
-                    // fires once and the switch sees None.
+                    // The flag is cleared before LoadSceneOver runs, so completion fires once; the
+                    // target is cleared after it, so the switch sees the scene that loaded.
                     _IsCheckScene = false;
-                    _LoadSceneName = SceneNameType.None;
                     LoadSceneOver();
+                    _LoadSceneName = SceneNameType.None;
                 }
                 else
                 {

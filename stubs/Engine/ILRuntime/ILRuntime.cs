@@ -1,9 +1,14 @@
 // Stand-in for the hot-fix runtime: loads the hot-fix assembly's bytes into this process and works on its types by reflection.
+// LoadAssembly reuses an assembly of the same name that the process has already loaded (the runtime resolves hot types by
+// name; a second copy from the bytes would have its own statics); only otherwise, as in the player, are the bytes loaded.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Runtime.ExceptionServices;
 using ILRuntime.CLR.Method;
 using ILRuntime.CLR.TypeSystem;
 using ILRuntime.Runtime.Intepreter;
@@ -26,9 +31,16 @@ namespace ILRuntime.Runtime.Enviorment
         {
             var ms = new MemoryStream();
             stream.CopyTo(ms);
-            byte[] pdb = null;
+            byte[] dll = ms.ToArray(), pdb = null;
             if (symbol != null) { var ps = new MemoryStream(); symbol.CopyTo(ps); pdb = ps.ToArray(); }
-            Assembly asm = pdb == null ? Assembly.Load(ms.ToArray()) : Assembly.Load(ms.ToArray(), pdb);
+            string name;
+            using (var pe = new PEReader(new MemoryStream(dll)))
+            {
+                MetadataReader md = pe.GetMetadataReader();
+                name = md.GetString(md.GetAssemblyDefinition().Name);
+            }
+            Assembly asm = System.AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name)
+                ?? (pdb == null ? Assembly.Load(dll) : Assembly.Load(dll, pdb));
             foreach (Type t in asm.GetTypes()) LoadedTypes[t.FullName] = new ILType(t, this);
         }
 
@@ -43,7 +55,7 @@ namespace ILRuntime.Runtime.Enviorment
             IMethod m = Find(type).GetMethod(method, p?.Length ?? 0) ?? throw new MissingMethodException(type, method);
             if (instance is ILTypeInstance il) instance = il.CLRInstance;
             try { return ((ILMethod)m).Info.Invoke(instance, p); }
-            catch (TargetInvocationException e) { throw e.InnerException; }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
         }
 
         public object Instantiate(string type, object[] args = null)
