@@ -407,7 +407,7 @@ namespace HotFix_Project
                 {
                     // An own-work answer also hides the reward button and records an entry, so the
                     // button does not come back for this story.
-                    _HavePayRewardItem.Add(item);
+                    _HavePayRewardItem.Add(_SelectStory);
                     _PayReward.visible = false;
                     luaShowTip.Call((int)LuaToolTipCode.tipDisFadeOut, "无法打赏自己的作品");
                 }
@@ -454,9 +454,9 @@ namespace HotFix_Project
 
                     break;
                 case 1:
-                    // Status 1 (own work) still records the item and hides the copy button, so the
+                    // Status 1 (own work) still records the story and hides the copy button, so the
                     // offer is not shown again in this session.
-                    _HaveStoryItem.Add(item);
+                    _HaveStoryItem.Add(_SelectStory);
                     _Copy.visible = false;
                     luaShowTip.Call((int)LuaToolTipCode.tipDisFadeOut, "无法誊抄自己的作品");
 
