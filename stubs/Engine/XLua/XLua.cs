@@ -9,8 +9,8 @@ using MoonSharp.Interpreter.Loaders;
 
 namespace XLua
 {
-    public enum GenFlag { No = 0, GCOptimize = 1 }
-    public enum HotfixFlag { Stateless = 0, Stateful = 1, ValueTypeBoxing = 2, IgnoreProperty = 4, IgnoreNotPublic = 8, Inline = 16, IntKey = 32 }
+    public enum GenFlag { No = 0 }
+    public enum HotfixFlag { Stateless = 0 }
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public sealed class LuaCallCSharpAttribute : Attribute { public LuaCallCSharpAttribute(GenFlag flag = GenFlag.No) { } }
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
@@ -20,7 +20,7 @@ namespace XLua
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public sealed class HotfixAttribute : Attribute { public HotfixAttribute(HotfixFlag flag = HotfixFlag.Stateless) { } }
 
-    public class LuaEnv : IDisposable
+    public class LuaEnv
     {
         public delegate byte[] CustomLoader(ref string filepath);
         readonly Script script;
@@ -29,19 +29,18 @@ namespace XLua
 
         public LuaEnv()
         {
+            // Any C# object may be handed to Lua (as the bridge allows), not only registered types.
+            UserData.RegistrationPolicy = MoonSharp.Interpreter.Interop.InteropRegistrationPolicy.Automatic;
             script = new Script(CoreModules.Preset_Complete);
             script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
             script.Options.ScriptLoader = new Loader(this);
-            Global = new LuaTable(script, script.Globals);
+            Global = new LuaTable(script.Globals);
         }
 
         /// <summary>Tried in the order added by require; a loader answers null to pass.</summary>
         public void AddLoader(CustomLoader loader) => loaders.Add(loader);
 
-        public object[] DoString(string chunk, string chunkName = "chunk", LuaTable env = null)
-            => Results(script.DoString(chunk, env?.table, chunkName));
-
-        public void Dispose() { }
+        public object[] DoString(string chunk) => Results(script.DoString(chunk));
 
         internal static object[] Results(DynValue v)
         {
@@ -51,7 +50,7 @@ namespace XLua
         internal static object ToClr(DynValue v) => v.Type switch
         {
             DataType.Function => new LuaFunction(v),
-            DataType.Table => new LuaTable(v.Table.OwnerScript, v.Table),
+            DataType.Table => new LuaTable(v.Table),
             _ => v.ToObject(),
         };
 
@@ -78,13 +77,11 @@ namespace XLua
 
     public class LuaTable
     {
-        readonly Script script;
-        internal readonly Table table;
-        internal LuaTable(Script script, Table table) { this.script = script; this.table = table; }
+        readonly Table table;
+        internal LuaTable(Table table) { this.table = table; }
 
         /// <summary>A Lua value as T: a LuaFunction, a [CSharpCallLua] delegate over a Lua function, or a plain value. Nil answers default.</summary>
         public T Get<T>(string key) => (T)Convert(table.Get(key), typeof(T));
-        public void Set<T>(string key, T value) => table.Set(key, DynValue.FromObject(script, value));
 
         internal static object Convert(DynValue v, Type t)
         {
@@ -101,7 +98,7 @@ namespace XLua
             var invoke = delegateType.GetMethod("Invoke");
             var ps = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
             Expression args = Expression.NewArrayInit(typeof(object), ps.Select(p => Expression.Convert(p, typeof(object))));
-            Expression call = Expression.Call(Expression.Constant(fn), typeof(LuaFunction).GetMethod(nameof(LuaFunction.CallFor)), args, Expression.Constant(invoke.ReturnType, typeof(Type)));
+            Expression call = Expression.Call(Expression.Constant(fn), typeof(LuaFunction).GetMethod(nameof(LuaFunction.CallFor), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), args, Expression.Constant(invoke.ReturnType, typeof(Type)));
             Expression body = invoke.ReturnType == typeof(void) ? call : Expression.Convert(call, invoke.ReturnType);
             return Expression.Lambda(delegateType, body, ps).Compile();
         }
@@ -113,7 +110,7 @@ namespace XLua
         internal LuaFunction(DynValue fn) { this.fn = fn; }
         public object[] Call(params object[] args) => LuaEnv.Results(Invoke(args));
         /// <summary>Calls and converts the first result to the type a delegate returns.</summary>
-        public object CallFor(object[] args, Type returnType)
+        internal object CallFor(object[] args, Type returnType)
         {
             DynValue r = Invoke(args);
             if (returnType == typeof(void)) return null;
