@@ -7,10 +7,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 
-static class Program
+public static class Program
 {
     // UnityPlayer [--seconds N] [--data DIR]   (N: engine seconds, default 30; DIR: persistentDataPath)
-    static int Main(string[] args)
+    public static int Main(string[] args)
     {
         float seconds = 30f;
         string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);

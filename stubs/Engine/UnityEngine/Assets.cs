@@ -69,18 +69,25 @@ namespace UnityEngine
     public static class Assets
     {
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<Assembly> scanned = new HashSet<Assembly>();
 
         /// <summary>The engine object type an element names (component or asset), searched in every loaded assembly.</summary>
         public static Type TypeOf(string name)
         {
+            if (name.Equals("manifest", StringComparison.OrdinalIgnoreCase)) return typeof(AssetBundleManifest);
             lock (types)
             {
                 if (types.TryGetValue(name, out Type t)) return t;
-                t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException x) { return x.Types.Where(y => y != null); } })
-                    .Where(x => typeof(Object).IsAssignableFrom(x) && !x.IsAbstract && x.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
-                    .OrderBy(x => x.Name == name ? 0 : 1).FirstOrDefault();
-                if (t != null) types[name] = t;
-                return t;
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    // Only this assembly and those built on it can hold engine object types.
+                    if (!scanned.Add(a) || a != typeof(Object).Assembly && !a.GetReferencedAssemblies().Any(r => r.Name == typeof(Object).Assembly.GetName().Name)) continue;
+                    Type[] all;
+                    try { all = a.GetTypes(); } catch (ReflectionTypeLoadException x) { all = x.Types.Where(y => y != null).ToArray(); }
+                    foreach (Type x in all)
+                        if (typeof(Object).IsAssignableFrom(x) && !x.IsAbstract && !types.ContainsKey(x.Name)) types[x.Name] = x;
+                }
+                return types.TryGetValue(name, out t) ? t : null;
             }
         }
 
