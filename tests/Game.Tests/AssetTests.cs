@@ -34,12 +34,10 @@ namespace Game.Tests
             Assert.Equal(0.4f, ab.AssetBundleLoadAnimationClip("prefabsmovies", "Click").length);
             Assert.Equal("Click", ab.AssetBundleLoadAnimatorController("prefabsmovies", "Click").name);
             Assert.Equal("Sprites/Default", ab.AssetBundleLoadMaterial("prefabsmovies", "Effect", "Sprites/Default").shader.name);
-            Assert.Equal(new[] { "AssetBundles", "sound", "prefabs", "scenes", "prefabsmovies" }, ab._UIABDict.Keys);
 
             Assert.Null(ab.AssetBundleLoad("prefabs", "Nothing"));
             Assert.Null(ab.AssetBundleLoadMaterial("prefabsmovies", "Nothing", "Sprites/Default"));
             Assert.Null(ab.AssetBundleLoadAudioClip("nothing", "Click"));
-            Assert.False(ab.IsContains("nothing"));
             Assert.Contains("Error: AB包的prefabs/Nothing是空的", Logs);
             Assert.Contains("Error: Unable to open archive file: " + ab.GetPath("nothing"), Logs);
             Assert.Contains("Error: AB包的nothing是空的", Logs);

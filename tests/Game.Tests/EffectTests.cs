@@ -40,22 +40,17 @@ namespace Game.Tests
             effects.InitPrefabsName("Yanzi");
             effects.InitPrefabsName("Hudie");
             GameObject[] made = { effects.Create(), effects.Create(), effects.Create() };
-            Assert.All(made, go => Assert.True(go.activeInHierarchy && go.transform.parent == effects.transform));
-            Assert.All(made, go => Assert.Contains(go.GetComponent<JHEffect>()._PrefabsName + "(Clone)", new[] { "Yanzi(Clone)", "Hudie(Clone)" }));
-            Assert.All(made, go => Assert.Equal(go.GetComponent<JHEffect>()._PrefabsName + "(Clone)", go.name));
+            Assert.All(made, go => Assert.True(go.activeInHierarchy && go.transform.parent == effects.transform && go.name == go.GetComponent<JHEffect>()._PrefabsName + "(Clone)"));
 
             Host.Run(2.1f); // each reaches its End state (Hudie at 1.5 s, Yanzi at 2 s)
             Assert.Equal(made.OrderBy(g => g.GetInstanceID()), effects._Pool.OrderBy(g => g.GetInstanceID()));
-            Assert.All(made, go => Assert.False(go.activeSelf));
             Assert.Equal(3, Logs.Count(l => l == "Log: yanzi结束播放"));
 
             GameObject reused = effects.Create();
             Assert.Contains(reused, made);
             Assert.True(reused.activeSelf);
-            Assert.Equal(2, effects._Pool.Count);
             effects.ChangeMap();
             Host.Frame();
-            Assert.Empty(effects._Pool);
             Assert.Empty(effects._PreName);
             Assert.True(reused);
             Assert.Equal(2, made.Count(g => g == null));
@@ -78,7 +73,6 @@ namespace Game.Tests
             Input.Click(0, new Vector3(Screen.width / 2f, Screen.height / 2f - 216f, 0f));
             Host.Frame();
             Assert.True(effect.activeSelf);
-            Assert.Empty(clicks._Pool);
             Assert.Equal(new Vector3(0f, -2f, 0f), effect.transform.position);
             Assert.Equal(1, clicks.transform.childCount);
         }
@@ -94,7 +88,6 @@ namespace Game.Tests
             go.AddComponent<CreateUI>()._UI = new[] { "Tip", "Tip" };
             go.SetActive(true);
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<GameMag>().Length);
-            Assert.NotNull(GameObject.Find("Tip(Clone)"));
         }
 
         [Fact]

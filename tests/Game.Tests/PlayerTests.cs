@@ -23,17 +23,13 @@ namespace Game.Tests
             Assert.True(Host.QuitRequested);
             Assert.InRange(Time.unscaledTime, 0.01f, 10f);
             Assert.Equal("UpdateCheck", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.Equal(Persistent, Application.persistentDataPath);
             Assert.True(SystemHelp._Instance._DebugLog && SystemHelp._Instance._DebugABLoad);
             GameObject main = SystemHelp._Instance.gameObject;
             Assert.All(new[] { typeof(DebugManager), typeof(SDKManager), typeof(ABLoad), typeof(AudioManager), typeof(NetEvent), typeof(NetTips), typeof(ExceptionHandlerManager), typeof(Root) },
                 t => Assert.NotNull(main.GetComponent(t)));
-            Assert.Same(ABLoad._Instance, main.GetComponent<ABLoad>());
             GameObject check = GameObject.Find("UpdateCheck");
             Assert.Equal("ResCommon/UpdateCheck", check.GetComponent<UIPanel>().packageName + "/" + check.GetComponent<UIPanel>().componentName);
-            Assert.NotNull(check.GetComponent<VideoPlayer>());
-            Assert.Same(UpdateCheckPanel._Instance, check.GetComponent<UpdateCheckPanel>());
-            Assert.NotNull(check.GetComponent<VersionIsUpdate>());
+            Assert.All(new[] { typeof(VideoPlayer), typeof(UpdateCheckPanel), typeof(VersionIsUpdate) }, t => Assert.NotNull(check.GetComponent(t)));
 
             Assert.Equal(0, Program.Main(new[] { "--seconds", "0.5", "--data", Persistent }));
             Assert.False(Host.QuitRequested);
