@@ -303,7 +303,7 @@ public class BattleEffectManager : MonoBehaviour
     [LuaCallCSharp(GenFlag.No)]
     public void StopAllCor()
     {
-        StopCoroutine(NotWait());
+        StopAllCoroutines();
 
         for (int i = 0; i < _List.Count; i++)
         {

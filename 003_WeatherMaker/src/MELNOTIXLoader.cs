@@ -17,7 +17,7 @@ public class MELNOTIXLoader : GLoader
             string url = Application.persistentDataPath + "/" + this.url;
             // Bundles are cached by relative url and reused across loaders. None is unloaded here,
             // and FreeExternal leaves textures untouched.
-            if (ABLoad._Instance._GLoadDict.ContainsKey(this.url))
+            if (ABLoad._Instance.IsGLoadContains(this.url))
             {
                 ab = ABLoad._Instance._GLoadDict[this.url];
                 SystemHelp._Instance.DebugABLoad("第二次加载AB包：" + abName);

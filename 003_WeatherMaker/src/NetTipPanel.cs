@@ -38,14 +38,10 @@ public class NetTipPanel : MonoBehaviour
     }
 
 
-    /// <summary>
-    /// Both the quit and the retry buttons are wired to OnClickQuit, so OnClickTry never runs from
-    /// a click here.
-    /// </summary>
     private void Start()
     {
         _QuitBtn.onClick.Add(OnClickQuit);
-        _TryBtn.onClick.Add(OnClickQuit);
+        _TryBtn.onClick.Add(OnClickTry);
     }
     //设置弹出文本框文字
     public void SetTxt(string msg)

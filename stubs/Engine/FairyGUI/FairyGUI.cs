@@ -26,8 +26,9 @@ namespace FairyGUI
         readonly string type;
         readonly List<Delegate> callbacks = new List<Delegate>();
         internal EventListener(object owner, string type) { this.owner = owner; this.type = type; }
-        public void Add(EventCallback0 cb) => callbacks.Add(cb);
-        public void Add(EventCallback1 cb) => callbacks.Add(cb);
+        /// <summary>A callback already added is not added twice.</summary>
+        public void Add(EventCallback0 cb) { callbacks.Remove(cb); callbacks.Add(cb); }
+        public void Add(EventCallback1 cb) { callbacks.Remove(cb); callbacks.Add(cb); }
         public void Remove(EventCallback0 cb) => callbacks.Remove(cb);
         public void Remove(EventCallback1 cb) => callbacks.Remove(cb);
         public void Set(EventCallback0 cb) { callbacks.Clear(); if (cb != null) callbacks.Add(cb); }
@@ -137,29 +138,54 @@ namespace FairyGUI
         public void RemoveChildren() { foreach (GObject c in children.ToList()) RemoveChild(c); }
         public Controller GetController(string name) => controllers.FirstOrDefault(c => c.name == name);
         public Transition GetTransition(string name) => transitions.FirstOrDefault(t => t.name == name);
+        /// <summary>Disposes the children too and stops the transitions.</summary>
+        public override void Dispose()
+        {
+            foreach (Transition t in transitions) t.Stop();
+            foreach (GObject c in children.ToList()) c.Dispose();
+            base.Dispose();
+        }
+
+        string ownTitle = "", ownIcon;
+        /// <summary>A label's or button's title: the text of its "title" child when it has one.</summary>
+        internal string Title
+        {
+            get => GetChild("title")?.text ?? ownTitle;
+            set { GObject t = GetChild("title"); if (t != null) t.text = value; else ownTitle = value; }
+        }
+        /// <summary>A label's or button's icon: the url of its "icon" child when it has one.</summary>
+        internal string Icon
+        {
+            get => GetChild("icon") is GObject i ? i.icon : ownIcon;
+            set { GObject i = GetChild("icon"); if (i != null) i.icon = value; else ownIcon = value; }
+        }
 
         internal override void Read(XElement e)
         {
-            base.Read(e);
             foreach (XElement c in e.Elements())
             {
                 switch (c.Name.LocalName)
                 {
                     case "controller": controllers.Add(new Controller(c, this)); break;
-                    case "transition": transitions.Add(new Transition(c)); break;
+                    case "transition": transitions.Add(new Transition(c, this)); break;
                     default: AddChild(UIPackage.Build(c, package)); break;
                 }
             }
+            base.Read(e);
         }
     }
 
     public class GLabel : GComponent
     {
+        public override string text { get => Title; set => Title = value; }
+        public override string icon { get => Icon; set => Icon = value; }
         public string title { get => text; set => text = value; }
     }
 
     public class GButton : GComponent
     {
+        public override string text { get => Title; set => Title = value; }
+        public override string icon { get => Icon; set => Icon = value; }
         public string title { get => text; set => text = value; }
         public bool selected;
     }
@@ -176,17 +202,13 @@ namespace FairyGUI
     /// <summary>Text whose template holds {name} or {name=default} variables for SetVar/FlushVars.</summary>
     public class GTextField : GObject
     {
-        string template;
-        readonly Dictionary<string, string> vars = new Dictionary<string, string>();
-        public override string text { get; set; } = "";
-        public GTextField SetVar(string name, string value) { template ??= text; vars[name] = value; return this; }
-        public void FlushVars()
-        {
-            template ??= text;
-            text = System.Text.RegularExpressions.Regex.Replace(template, @"\{(\w+)(?:=([^}]*))?\}",
-                m => vars.TryGetValue(m.Groups[1].Value, out string v) ? v : m.Groups[2].Value);
-        }
-        internal override void Read(XElement e) { base.Read(e); template = text.Contains('{') ? text : null; }
+        string template = "", shown = "";
+        Dictionary<string, string> vars;
+        public override string text { get => shown; set { template = value ?? ""; shown = vars == null ? template : Apply(); } }
+        public GTextField SetVar(string name, string value) { (vars ??= new Dictionary<string, string>())[name] = value; return this; }
+        public void FlushVars() => shown = Apply();
+        string Apply() => System.Text.RegularExpressions.Regex.Replace(template, @"\{(\w+)(?:=([^}]*))?\}",
+            m => vars != null && vars.TryGetValue(m.Groups[1].Value, out string v) ? v : m.Groups[2].Value);
     }
     public class GTextInput : GTextField { }
 
@@ -270,8 +292,10 @@ namespace FairyGUI
         void ClearContent()
         {
             if (texture != null) FreeExternal(texture);
+            component?.Dispose(); movieClip?.Dispose();
             texture = null; image.texture = null; component = null; movieClip = null;
         }
+        public override void Dispose() { ClearContent(); base.Dispose(); }
         protected virtual void LoadExternal()
         {
             Texture t = Resources.Load<Texture>(url);
@@ -363,7 +387,8 @@ namespace FairyGUI
         public float timeScale = 1f;
         public bool playing { get; private set; }
         int generation;
-        internal Transition(XElement e) { name = (string)e.Attribute("name"); duration = (float?)e.Attribute("duration") ?? 0.5f; }
+        readonly GComponent owner;
+        internal Transition(XElement e, GComponent owner) { this.owner = owner; name = (string)e.Attribute("name"); duration = (float?)e.Attribute("duration") ?? 0.5f; }
         public void Play() => Play(null);
         public void Play(PlayCompleteCallback onComplete)
         {
@@ -372,7 +397,7 @@ namespace FairyGUI
             float elapsed = 0f;
             UITicker.Add(() =>
             {
-                if (run != generation) return false;
+                if (run != generation || owner.isDisposed) return false;
                 elapsed += Time.deltaTime * timeScale;
                 if (elapsed < duration) return true;
                 playing = false;
@@ -402,6 +427,7 @@ namespace FairyGUI
         {
             if (source == null) throw new ArgumentNullException("bundle");
             XElement e = source.Elements("package").FirstOrDefault() ?? throw new Exception("FairyGUI: no package in " + source.Path);
+            if (packages.TryGetValue((string)e.Attribute("name"), out UIPackage added)) return added;
             var pkg = new UIPackage { name = (string)e.Attribute("name") };
             foreach (XElement item in e.Elements()) pkg.items[(string)item.Attribute("name")] = item;
             return packages[pkg.name] = pkg;
@@ -443,7 +469,7 @@ namespace FairyGUI
                 "loader" => (GObject)Activator.CreateInstance(loaderType),
                 "progress" => new GProgressBar(),
                 "graph" => new GGraph(),
-                "movieclip" => new GMovieClip { frameCount = (int?)e.Attribute("frames") ?? 1 },
+                "movieclip" => new GMovieClip { frameCount = (int?)e.Attribute("frames") ?? 1, interval = (float?)e.Attribute("interval") ?? 0.1f },
                 _ => throw new Exception("FairyGUI: unknown element " + e.Name.LocalName),
             };
             o.package = pkg;
@@ -457,18 +483,21 @@ namespace FairyGUI
     {
         public string packageName;
         public string componentName;
+        /// <summary>The Resources path the package is added from when it is not in yet.</summary>
+        public string packagePath;
         public int sortingOrder;
         GComponent uiValue;
         public GComponent ui { get { if (uiValue == null) CreateUI(); return uiValue; } }
         public void CreateUI()
         {
             if (uiValue != null) return;
-            if (UIPackage.GetByName(packageName) == null) UIPackage.AddPackage(packageName);
+            if (UIPackage.GetByName(packageName) == null && !string.IsNullOrEmpty(packagePath)) UIPackage.AddPackage(packagePath);
             uiValue = UIPackage.CreateObject(packageName, componentName)?.asCom;
             if (uiValue == null) Debug.LogError("FairyGUI: no component " + packageName + "/" + componentName);
         }
         public void SetSortingOrder(int value, bool apply) => sortingOrder = value;
         void OnDestroy() => uiValue?.Dispose();
+        internal override void CopiedFrom(Component from) => uiValue = null;
     }
 
     public class GRoot : GComponent

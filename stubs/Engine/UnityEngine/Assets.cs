@@ -30,8 +30,9 @@ namespace UnityEngine
         {
             foreach (XElement e in Root.Elements())
             {
-                if (name != null && (string)e.Attribute("name") != name) continue;
-                Type t = Assets.TypeOf(e.Name.LocalName);
+                string kind = e.Name.LocalName == "manifest" ? nameof(AssetBundleManifest) : e.Name.LocalName;
+                if (name != null && ((string)e.Attribute("name") ?? kind) != name) continue;
+                Type t = Assets.TypeOf(kind);
                 if (t != null && type.IsAssignableFrom(t)) return Make(e, t);
             }
             return null;
