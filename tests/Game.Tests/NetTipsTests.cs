@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using MELNOTIX;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -65,6 +67,41 @@ namespace Game.Tests
             nt.NetErrorTips();
             panel._TryBtn.onClick.Call();
             Assert.True(Host.QuitRequested);
+        }
+
+        [Fact]
+        public void ExceptionHandler_opens_the_panel_once_per_message_with_tip_codes_stops_time_and_quits()
+        {
+            Make<SystemHelp>()._DebugLog = true;
+            Singleton<Connection>.Instance.Init();
+            var go = new GameObject("Handler");
+            go.SetActive(false);
+            var h = go.AddComponent<ExceptionHandlerManager>();
+            h.IsHandler = true;
+            h.IsQuitWhenException = false;
+            h._Tips.Add(new ExceptionHandlerManager.ECore { id = 1, tip = "NullReference" });
+            ExceptionHandlerManager._Tips2.Clear();
+            ExceptionHandlerManager._Tips2[2] = "bundle";
+            go.SetActive(true);
+            Debug.Log("fine");
+            Assert.Null(GameObject.Find("ExceptionPanel(Clone)"));
+            for (int i = 0; i < 2; i++) Debug.LogError("NullReference in bundle load");
+            var panel = GameObject.Find("ExceptionPanel(Clone)").GetComponent<ExceptionPanel>();
+            Assert.Equal((1, 1, "[40011][50012]", 0f), (panel._ConEx.selectedIndex, panel._List.numChildren, panel._SurePanelTxt.text, Time.timeScale));
+            Assert.StartsWith("错误提示：[type]:Error\r\n[exception message]:NullReference in bundle load\r\n", panel._List.GetChildAt(0).text);
+            panel._SureBtn.onClick.Call();
+            Debug.LogException(new InvalidOperationException("bad state"));
+            Assert.Equal((1, 2), (panel._ConEx.selectedIndex, panel._List.numChildren));
+            Assert.Contains("[exception message]:InvalidOperationException: bad state", panel._List.GetChildAt(1).text);
+            panel._CancelBtn.onClick.Call();
+            Assert.Equal(0, panel._ConEx.selectedIndex);
+            Assert.False(Host.QuitRequested);
+            panel._SurePanelSure.onClick.Call();
+            h.IsQuitWhenException = true;
+            Debug.LogError("again");
+            Assert.Equal(2, Logs.Count(l => l == "Log: 开始退出游戏"));
+            Assert.True(Host.QuitRequested);
+            ExceptionHandlerManager._Tips2.Clear();
         }
     }
 }
