@@ -30,9 +30,8 @@ namespace UnityEngine
         {
             foreach (XElement e in Root.Elements())
             {
-                string kind = e.Name.LocalName == "manifest" ? nameof(AssetBundleManifest) : e.Name.LocalName;
-                if (name != null && ((string)e.Attribute("name") ?? kind) != name) continue;
-                Type t = Assets.TypeOf(kind);
+                if (name != null && (string)e.Attribute("name") != name) continue;
+                Type t = Assets.TypeOf(e.Name.LocalName);
                 if (t != null && type.IsAssignableFrom(t)) return Make(e, t);
             }
             return null;
