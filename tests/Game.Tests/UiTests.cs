@@ -154,88 +154,63 @@ namespace Game.Tests
             Assert.False(npc.HaveButton());
         }
 
+        static GObject At(GObject o, string path) => path.Split('/', System.StringSplitOptions.RemoveEmptyEntries).Aggregate(o, (x, n) => x.asCom.GetChild(n));
+        static int C(GObject o, string con) => o.asCom.GetController(con).selectedIndex;
+        static int Tex(GObject o, string path) => At(o, path).asLoader.texture.width;
+        static bool Clip(GObject o, string path) => At(o, path).asLoader.movieClip != null;
+
         [Fact]
         public void SystemHelp_virtual_lists_render_their_infos()
         {
             FuiRoot();
             SystemHelp h = SystemHelp._Instance;
-            GList List(string item) { var l = new GList { defaultItem = "ui://Common/" + item }; l.SetVirtual(); return l; }
-            GButton Base(GObject item, string path) => path.Split('/').Aggregate(item, (o, n) => o.asCom.GetChild(n)).asButton;
+            GObject Row(string item, System.Action<GList> set) { var l = new GList { defaultItem = "ui://Common/" + item }; l.SetVirtual(); set(l); return l.GetChildAt(0); }
 
-            h._VirList = h.CreateFGUIInfo();
-            h.AddFGUIInfoList(h._VirList, 2, 1, "npc_01", "Sword", "ui://MovieClips/Boom", "", "99", "", 1, 3, 1);
+            h.AddFGUIInfoList(h._VirList = h.CreateFGUIInfo(), 2, 1, "npc_01", "Sword", "ui://MovieClips/Boom", "", "99", "", 1, 3, 1);
             h.AddFGUIInfoListExtra(h._VirList, 0, 1, 0);
-            h._VirList2 = h.CreateFGUIInfo();
-            h.AddFGUIInfoList(h._VirList2, 1, 0, "ui://MovieClips/Boom", "Shield", "", "", "", "", 0, 0, 0);
+            h.AddFGUIInfoList(h._VirList2 = h.CreateFGUIInfo(), 1, 0, "ui://MovieClips/Boom", "Shield", "", "", "", "", 0, 0, 0);
             h._VirList3 = h._VirList4 = h._VirList;
-            GList list = List("IconItem");
-            h.SetVirtualList(list, 1);
-            GButton item = list.GetChildAt(0).asButton, icon = item.GetChild("BaseIcon").asButton;
-            Assert.Same(h._VirList[0], item.data);
-            Assert.Equal((1, "99", "Sword", "Sword"), (item.GetController("ShowPrice").selectedIndex, item.GetChild("Name").text, item.GetChild("Lv").text, icon.title));
-            Assert.Equal((2, 0, 3, 1), (icon.GetController("ShowType").selectedIndex, icon.GetController("Suit").selectedIndex, icon.GetController("Star").selectedIndex, icon.GetController("Red").selectedIndex));
-            Assert.Equal(128, icon.GetChild("icon").asLoader.texture.width);
-            Assert.NotNull(icon.GetChild("LV").asLoader.movieClip);
-            list = List("SlotItem");
-            h.SetVirtualList(list, 2);
-            Assert.Equal("Shield", Base(list.GetChildAt(0), "Icon/BaseIcon").title);
-            Assert.NotNull(Base(list.GetChildAt(0), "Icon/BaseIcon").GetChild("icon").asLoader.movieClip);
-            h.SetVirtualList(list = List("SlotItem"), 3);
-            Assert.Equal("Sword", Base(list.GetChildAt(0), "Icon/BaseIcon").title);
+            GObject r = Row("IconItem", l => h.SetVirtualList(l, 1)), b = At(r, "BaseIcon");
+            Assert.Same(h._VirList[0], r.data);
+            Assert.Equal((1, "99", "Sword", "Sword", 2, 0, 3, 1), (C(r, "ShowPrice"), At(r, "Name").text, At(r, "Lv").text, b.text, C(b, "ShowType"), C(b, "Suit"), C(b, "Star"), C(b, "Red")));
+            Assert.True(Tex(b, "icon") == 128 && Clip(b, "LV"));
+            r = Row("SlotItem", l => h.SetVirtualList(l, 2));
+            Assert.True(At(r, "Icon/BaseIcon").text == "Shield" && Clip(r, "Icon/BaseIcon/icon"));
+            Assert.Equal("Sword", At(Row("SlotItem", l => h.SetVirtualList(l, 3)), "Icon/BaseIcon").text);
+            h.AddMailInfoList(h._MailList = h.CreateMailInfo(), "Gift", "10:00", 1, 0);
+            r = Row("MailItem", l => h.SetVirtualList(l, 4));
+            Assert.Equal(("Gift", "10:00", 1, "Sword"), (r.text, At(r, "GetTime").text, C(r, "Read"), At(r, "Icon/BaseIcon").text));
+            h.AddBattleInfoList(h._BattleList = h.CreateBattleInfo(), false, "hit", 5, 0, 7);
+            r = Row("BattleItem", l => h.SetVirtualList(l, 5));
+            Assert.Equal(("5/0/7", 1, 1, "hit", "hit\n\n"), (At(r, "Cao").text, C(r, "ShowCao"), C(r, "ShowIsPlayer"), At(r, "title").text, At(r, "title2").text));
+            h.AddBattlePassInfoList(h._BattlePassList = h.CreateBattlePassInfo(), 3, 2, 1, 1);
+            r = Row("PassItem", l => h.SetVirtualList(l, 6));
+            Assert.Equal(("3", 2, "Sword", "Shield"), (At(r, "title").text, C(r, "State"), At(r, "Icon1/BaseIcon").text, At(r, "Icon2/BaseIcon").text));
+            h.AddRoleIconInfoList(h._RoleIconList = h.CreateRoleIconInfo(), 1, false, "Lv 5", 1, "");
+            r = Row("RoleItem", l => h.SetVirtualList(l, 7));
+            Assert.Equal((1, true, "Sword"), (C(r, "Grey"), At(r, "Icon").grayed, At(r, "Icon/BaseIcon").text));
 
-            h._MailList = h.CreateMailInfo();
-            h.AddMailInfoList(h._MailList, "Gift", "10:00", 1, 0);
-            h.SetVirtualList(list = List("MailItem"), 4);
-            item = list.GetChildAt(0).asButton;
-            Assert.Equal(("Gift", "10:00", 1, "Sword"), (item.title, item.GetChild("GetTime").text, item.GetController("Read").selectedIndex, Base(item, "Icon/BaseIcon").title));
-            h._BattleList = h.CreateBattleInfo();
-            h.AddBattleInfoList(h._BattleList, false, "hit", 5, 0, 7);
-            h.SetVirtualList(list = List("BattleItem"), 5);
-            GComponent row = list.GetChildAt(0).asCom;
-            Assert.Equal(("5/0/7", 1, 1, "hit", "hit\n\n"), (row.GetChild("Cao").text, row.GetController("ShowCao").selectedIndex, row.GetController("ShowIsPlayer").selectedIndex, row.GetChild("title").text, row.GetChild("title2").text));
-            h._BattlePassList = h.CreateBattlePassInfo();
-            h.AddBattlePassInfoList(h._BattlePassList, 3, 2, 1, 1);
-            h.SetVirtualList(list = List("PassItem"), 6);
-            row = list.GetChildAt(0).asCom;
-            Assert.Equal(("3", 2, "Sword", "Shield"), (row.GetChild("title").text, row.GetController("State").selectedIndex, Base(row, "Icon1/BaseIcon").title, Base(row, "Icon2/BaseIcon").title));
-            h._RoleIconList = h.CreateRoleIconInfo();
-            h.AddRoleIconInfoList(h._RoleIconList, 1, false, "Lv 5", 1, "");
-            h.SetVirtualList(list = List("RoleItem"), 7);
-            item = list.GetChildAt(0).asButton;
-            Assert.Equal((1, true, "Sword"), (item.GetController("Grey").selectedIndex, item.GetChild("Icon").grayed, Base(item, "Icon/BaseIcon").title));
-
-            h._ChatInfoList = h.CreateChatInfoList();
-            h.AddChatInfoList(h._ChatInfoList, 1, "p1", "Ann", "hello", "npc_01", "12:00", 1, "Hero", "ui://MovieClips/Boom");
-            h.AddChatInfoList(h._ChatInfoList, 2, "p2", "Bob", "npc_01", "ui://MovieClips/Boom", "12:01", 0, "", "");
-            h.SetVirtualListChat(list = List("ChatItem"));
-            GLabel chat = list.GetChildAt(0).asLabel, face = list.GetChildAt(1).asLabel;
-            Assert.Equal(("hello", "hello", "Ann", "12:00", "Hero"), (chat.title, chat.GetChild("T_1").text, chat.GetChild("nickname").text, chat.GetChild("time").text, chat.GetChild("PlayerTitle").asLabel.title));
-            Assert.Equal(128, chat.GetChild("HeadIcon").asCom.GetChild("icon").asLoader.texture.width);
-            Assert.Equal((1, 128), (face.GetController("Type").selectedIndex, face.GetChild("Face").asLoader.texture.width));
-            Assert.NotNull(face.GetChild("HeadIcon").asCom.GetChild("icon").asLoader.movieClip);
-
-            h._FaceInfoList = h.CreateFaceInfoList();
-            h.AddFaceInfoList(h._FaceInfoList, 1, "ui://MovieClips/Boom", "smile");
-            h.SetVirtualListFace(list = List("FaceItem"));
-            Assert.Equal("smile", list.GetChildAt(0).asButton.title);
-            h._TalkHistoryInfoList = h.CreateTalkHistoryInfoList();
-            h.AddTalkHistoryInfoList(h._TalkHistoryInfoList, "Ann", "Hi", 1, "npc_01");
-            h.SetVirtualListTalkHistory(list = List("TalkItem"));
-            Assert.Equal(("Ann", "Hi", 1, 128), (list.GetChildAt(0).text, list.GetChildAt(0).asCom.GetChild("title1").text, list.GetChildAt(0).asCom.GetController("Type").selectedIndex, list.GetChildAt(0).asCom.GetChild("icon").asLoader.texture.width));
-            h._StoryInfoList = h.CreateStoryInfoList();
-            h.AddStoryInfoList(h._StoryInfoList, 0, "Tale", "Ann", 9);
-            h.SetVirtualListStoryList(list = List("StoryItem"));
-            Assert.Equal(("Tale", "Ann", "9"), (list.GetChildAt(0).text, list.GetChildAt(0).asCom.GetChild("By").text, list.GetChildAt(0).asCom.GetChild("Hot").text));
-            h._SkillInfoList = h.CreateSkillInfoList();
-            h.AddSkillInfoList(h._SkillInfoList, 1, "Fire", "burns", "npc_01", "ui://MovieClips/Boom");
-            h.SetVirtualListSkill(list = List("SkillItem"));
-            item = list.GetChildAt(0).asButton;
-            Assert.Equal(("burns", "Fire", 128, "ui://MovieClips/Boom"), (item.title, item.GetChild("Name").text, item.GetChild("icon").asLoader.texture.width, item.GetChild("Rank").icon));
-            h._SkinInfoList = h.CreateSkinInfoList();
-            h.AddSkinInfoList(h._SkinInfoList, 1, "", "npc_01", "Red", 300, 2);
-            h.SetVirtualListSkin(list = List("SkinItem"));
-            item = list.GetChildAt(0).asButton;
-            Assert.Equal(("Red", "300", 2, 128), (item.title, item.GetChild("Price").text, item.GetController("State").selectedIndex, item.GetChild("icon").asLoader.texture.width));
+            h.AddChatInfoList(h._ChatInfoList = h.CreateChatInfoList(), 1, "p1", "Ann", "hello", "npc_01", "12:00", 1, "", "");
+            h.AddChatInfoList(h._ChatInfoList, 2, "p2", "Bob", "npc_01", "ui://MovieClips/Boom", "12:01", 0, "Hero", "");
+            r = Row("ChatItem", h.SetVirtualListChat);
+            Assert.True(r.text == "hello" && At(r, "T_1").text == "hello" && Tex(r, "HeadIcon/icon") == 128);
+            r = r.parent.GetChildAt(1);
+            Assert.Equal((1, 128, true, "Bob", "12:01", "Hero"), (C(r, "Type"), Tex(r, "Face"), Clip(r, "HeadIcon/icon"), At(r, "nickname").text, At(r, "time").text, At(r, "PlayerTitle").text));
+            h.AddFaceInfoList(h._FaceInfoList = h.CreateFaceInfoList(), 1, "ui://MovieClips/Boom", "smile");
+            r = Row("FaceItem", h.SetVirtualListFace);
+            Assert.True(r.text == "smile" && Clip(r, "icon"));
+            h.AddTalkHistoryInfoList(h._TalkHistoryInfoList = h.CreateTalkHistoryInfoList(), "Ann", "Hi", 1, "npc_01");
+            r = Row("TalkItem", h.SetVirtualListTalkHistory);
+            Assert.Equal(("Ann", "Hi", 1, 128), (r.text, At(r, "title1").text, C(r, "Type"), Tex(r, "icon")));
+            h.AddStoryInfoList(h._StoryInfoList = h.CreateStoryInfoList(), 0, "Tale", "Ann", 9);
+            r = Row("StoryItem", h.SetVirtualListStoryList);
+            Assert.Equal(("Tale", "Ann", "9"), (r.text, At(r, "By").text, At(r, "Hot").text));
+            h.AddSkillInfoList(h._SkillInfoList = h.CreateSkillInfoList(), 1, "Fire", "burns", "npc_01", "ui://MovieClips/Boom");
+            r = Row("SkillItem", h.SetVirtualListSkill);
+            Assert.Equal(("burns", "Fire", 128, true), (r.text, At(r, "Name").text, Tex(r, "icon"), Clip(r, "Rank/icon")));
+            h.AddSkinInfoList(h._SkinInfoList = h.CreateSkinInfoList(), 1, "", "npc_01", "Red", 300, 2);
+            r = Row("SkinItem", h.SetVirtualListSkin);
+            Assert.Equal(("Red", "300", 2, 128), (r.text, At(r, "Price").text, C(r, "State"), Tex(r, "icon")));
         }
 
         [Fact]
