@@ -69,7 +69,10 @@ namespace Game.Tests
             Assert.True(Math.Abs(SystemHelp.GetTimeStamp() - DateTimeOffset.UtcNow.ToUnixTimeSeconds()) < 2);
             Assert.Equal(new[] { 3.0, -3.0, 2.0 }, new[] { 2.5f, -2.5f, 2.4f }.Select(help.MathRound));
             Assert.All(new object[] { null, "nil", "null", "Null", "NULL" }, o => Assert.True(help.ObjectIsNull(o)));
-            Assert.False(help.ObjectIsNull(new GameObject("x")));
+            var live = new GameObject("x");
+            Assert.False(help.ObjectIsNull(live));
+            UnityEngine.Object.DestroyImmediate(live);
+            Assert.True(help.ObjectIsNull(live));
         }
 
         [Fact]

@@ -17,7 +17,8 @@ namespace UnityEngine
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => id;
-        public override string ToString() => name + " (" + GetType().Name + ")";
+        /// <summary>A destroyed object prints as "null".</summary>
+        public override string ToString() => IsDead ? "null" : name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.IsDead;
         /// <summary>A destroyed object compares equal to null.</summary>
