@@ -1,4 +1,4 @@
-// Stands in for the game's servers: starts the loopback web proxy (and, later, the game server).
+// Stands in for the game's servers: starts the loopback web proxy and the game server.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,8 @@ static class Program
         "002_HotFixProject/bin/Debug/net10.0",
     };
 
-    // Servers [--port N] [--res DIR]...   (port also from env SERVERS_WEB_PORT; 0 or none: a free port)
+    // Servers [--port N] [--res DIR]... [--game-port N]   (port also from env SERVERS_WEB_PORT; 0 or none: a free port;
+    // game port: default the one in www/cdn.example/BFluffy/RoutePort.txt)
     static void Main(string[] args)
     {
         string dir = AppContext.BaseDirectory;
@@ -24,11 +25,13 @@ static class Program
         string repo = Path.GetFullPath(Path.Combine(dir, "..", ".."));
 
         int port = int.TryParse(Environment.GetEnvironmentVariable("SERVERS_WEB_PORT"), out int p) ? p : 0;
+        int gamePort = int.Parse(File.ReadAllText(Path.Combine(dir, "www/cdn.example/BFluffy/RoutePort.txt")).Split(';')[0].Split(':')[1]);
         var res = new List<string>();
         for (int i = 0; i < args.Length; i += 2)
         {
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             else if (args[i] == "--res") res.Add(Path.GetFullPath(args[i + 1]));
+            else if (args[i] == "--game-port") gamePort = int.Parse(args[i + 1]);
             else throw new ArgumentException("unknown option " + args[i]);
         }
         if (res.Count == 0)
@@ -38,7 +41,8 @@ static class Program
         Console.WriteLine("proxy http://127.0.0.1:" + port);
 
         // ---- game server stand-in (KCP on UDP, at the address in www/cdn.example/BFluffy/RoutePort.txt) ----
-        // GameServer.Start(...);
+        gamePort = GameServer.Start(Path.Combine(dir, "player.json"), gamePort).Port;
+        Console.WriteLine("game udp 127.0.0.1:" + gamePort);
         // -------------------------------------------------------------------------------------------------
 
         Thread.Sleep(Timeout.Infinite);
