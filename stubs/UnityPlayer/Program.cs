@@ -55,6 +55,7 @@ public static class Program
         var panel = check.AddComponent<UIPanel>();
         panel.packageName = "ResCommon";
         panel.componentName = "UpdateCheck";
+        panel.packagePath = "FUI/ResCommon";
         check.AddComponent<VideoPlayer>();
         check.AddComponent<UpdateCheckPanel>();
         check.AddComponent<VersionIsUpdate>();

@@ -77,9 +77,8 @@ namespace Game.Tests
             Assert.True(Host.QuitRequested);
         }
 
-        /// <summary>Every quit here logs out first (Root.QuitNetConn / QuitGame), which needs the network layer of issue 7;
-        /// run with it in place (it passed with a Logout that the connection accepts).</summary>
-        [Fact(Skip = "needs issue 7's NetManager: the handler and QuitGame send Logout first")]
+        /// <summary>Every quit here logs out first (Root.QuitNetConn / QuitGame): the connection is set up as AppMain does.</summary>
+        [Fact]
         public void ExceptionHandler_opens_the_panel_once_per_message_with_tip_codes_stops_time_and_quits()
         {
             Make<SystemHelp>()._DebugLog = true;
