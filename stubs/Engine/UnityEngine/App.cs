@@ -29,7 +29,8 @@ namespace UnityEngine
         {
             string text = message?.ToString() ?? "Null";
             lock (gate) Console.Out.WriteLine("[" + type + "] " + text);
-            Application.Raise(text, stack ?? Environment.StackTrace, type);
+            // Only errors carry the trace: building one for every line slows a busy log.
+            Application.Raise(text, stack ?? (type == LogType.Log || type == LogType.Warning ? "" : Environment.StackTrace), type);
         }
     }
 
