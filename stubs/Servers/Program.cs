@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-static class Program
+public static class Program
 {
     // Where cdn.example/BFluffy/<file> is looked up before www/, relative to the repo root.
     static readonly string[] ResDirs =
@@ -21,7 +21,6 @@ static class Program
         string dir = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(dir, "ca", "ca.pem")))
             dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)) ?? throw new Exception("stubs/Servers not found");
-        string repo = Path.GetFullPath(Path.Combine(dir, "..", ".."));
 
         int port = int.TryParse(Environment.GetEnvironmentVariable("SERVERS_WEB_PORT"), out int p) ? p : 0;
         var res = new List<string>();
@@ -31,16 +30,22 @@ static class Program
             else if (args[i] == "--res") res.Add(Path.GetFullPath(args[i + 1]));
             else throw new ArgumentException("unknown option " + args[i]);
         }
-        if (res.Count == 0)
-            foreach (string d in ResDirs) res.Add(Path.Combine(repo, d));
-
-        port = WebProxy.Start(dir, res.ToArray(), port);
-        Console.WriteLine("proxy http://127.0.0.1:" + port);
+        Console.WriteLine("proxy " + StartWeb(dir, res, port));
 
         // ---- game server stand-in (KCP on UDP, at the address in www/cdn.example/BFluffy/RoutePort.txt) ----
         // GameServer.Start(...);
         // -------------------------------------------------------------------------------------------------
 
         Thread.Sleep(Timeout.Infinite);
+    }
+
+    /// <summary>Starts the web proxy of the stubs/Servers folder serversDir on port (0: a free one), serving the CDN's
+    /// resources from res (none: the repo's resource folders); answers the proxy url for HTTPS_PROXY/HTTP_PROXY.</summary>
+    public static string StartWeb(string serversDir, List<string> res = null, int port = 0)
+    {
+        string repo = Path.GetFullPath(Path.Combine(serversDir, "..", ".."));
+        if (res == null || res.Count == 0)
+            res = new List<string>(Array.ConvertAll(ResDirs, d => Path.Combine(repo, d)));
+        return "http://127.0.0.1:" + WebProxy.Start(serversDir, res.ToArray(), port);
     }
 }

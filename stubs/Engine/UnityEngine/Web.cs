@@ -22,7 +22,7 @@ namespace UnityEngine
                 {
                     if (url.StartsWith("file://"))
                     {
-                        string path = new Uri(url).LocalPath;
+                        string path = new Uri("file:///" + url.Substring(7).TrimStart('/')).LocalPath; // the engine takes file:////abs too
                         if (File.Exists(path)) { Data = File.ReadAllBytes(path); Code = 200; }
                         else { Error = "Cannot connect to destination host"; Data = new byte[0]; }
                         return;

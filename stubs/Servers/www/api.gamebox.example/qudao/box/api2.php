@@ -1,0 +1,1 @@
+{"expected":["com.gamebox.market"],"undesirable":["com.example.speedhack"],"undesirable_appname":["加速器"],"malwaremsg":"检测到{appname}，请卸载后再进入游戏","notinstallmsg":"请先安装游戏盒再进入游戏","gameurl":"https://www.gamebox.example/"}
