@@ -1,3 +1,4 @@
+extern alias servers;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -13,7 +14,7 @@ namespace Game.Tests
         [ModuleInitializer]
         internal static void Start()
         {
-            Proxy = Program.StartWeb(Path.Combine(GameTest.RepoRoot, "stubs", "Servers"));
+            Proxy = servers::Program.StartWeb(Path.Combine(GameTest.RepoRoot, "stubs", "Servers"));
             Environment.SetEnvironmentVariable("HTTPS_PROXY", Proxy);
             Environment.SetEnvironmentVariable("HTTP_PROXY", Proxy);
         }
