@@ -3,13 +3,13 @@
 # proxy and CA settings, and stops the servers after. Arguments go to the player: [--seconds N] [--data DIR].
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Game.sln --nologo -v q
+dotnet build Game.sln --nologo -v q -clp:ErrorsOnly
 log=$(mktemp)
 dotnet stubs/Servers/bin/Debug/net10.0/Servers.dll > "$log" 2>&1 &
 servers=$!
 trap 'kill $servers 2>/dev/null || true; wait $servers 2>/dev/null || true; sed "s/^/[Servers] /" "$log"; rm -f "$log"' EXIT
 for _ in $(seq 300); do
-    grep -q '^proxy ' "$log" && break
+    grep -q '^game udp ' "$log" && break
     kill -0 $servers 2>/dev/null || exit 1
     sleep 0.1
 done

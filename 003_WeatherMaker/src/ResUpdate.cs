@@ -23,7 +23,7 @@ public class ResUpdate : MonoBehaviour
 
     IEnumerator Check()
     {
-        UpdateCheckPanel._Instance.SetTip("正在检查资源");
+        Tip("正在检查资源");
         UnityWebRequest apk = UnityWebRequest.Get(Root.SERVER_RES_URL_APK);
         yield return apk.SendWebRequest();
         Root._ApkUrl = apk.error == null ? apk.downloadHandler.text.Trim() : "";
@@ -33,7 +33,7 @@ public class ResUpdate : MonoBehaviour
         string[] lines = ver.error == null ? ver.downloadHandler.text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
         if (lines.Length < 2 || !int.TryParse(lines[1].Trim(), out _ResVersion))
         {
-            UpdateCheckPanel._Instance.SetTip("资源列表获取失败 " + ver.error);
+            Tip("资源列表获取失败 " + ver.error);
             UpdateCheckPanel._Instance.ShowSurePanel(4, "");
             yield break;
         }
@@ -72,12 +72,12 @@ public class ResUpdate : MonoBehaviour
     {
         for (int i = 0; i < _Files.Length; i++)
         {
-            UpdateCheckPanel._Instance.SetTip(string.Format("正在下载资源 {0}/{1}：{2}", i + 1, _Files.Length, _Files[i]));
+            Tip(string.Format("正在下载资源 {0}/{1}：{2}", i + 1, _Files.Length, _Files[i]));
             UnityWebRequest request = UnityWebRequest.Get(Root.SERVER_RES_URL + _Files[i]);
             yield return request.SendWebRequest();
             if (request.error != null)
             {
-                UpdateCheckPanel._Instance.SetTip("资源下载失败：" + _Files[i] + " " + request.error);
+                Tip("资源下载失败：" + _Files[i] + " " + request.error);
                 UpdateCheckPanel._Instance.ShowSurePanel(4, "");
                 yield break;
             }
@@ -89,9 +89,15 @@ public class ResUpdate : MonoBehaviour
         EnterGame();
     }
 
+    void Tip(string msg)
+    {
+        UpdateCheckPanel._Instance.SetTip(msg);
+        Debug.Log(msg);
+    }
+
     void EnterGame()
     {
-        UpdateCheckPanel._Instance.SetTip("资源已是最新，进入游戏");
+        Tip("资源已是最新，进入游戏");
         Root._Instance.gameObject.AddComponent<AddLuaScript>();
         Root._Instance.AddHotFixEnter();
     }

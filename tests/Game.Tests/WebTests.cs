@@ -210,7 +210,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SystemHelp_activation_is_refused_and_the_id_card_and_holiday_services_answer_from_the_input()
+        public async System.Threading.Tasks.Task SystemHelp_activation_is_refused_and_the_id_card_and_holiday_services_answer_from_the_input()
         {
             var sh = Make<SystemHelp>();
             Assert.Equal(new List<string> { "104", "激活码不存在" }, sh.ActivateionCode("FREE-GAME", "player1"));
@@ -220,9 +220,9 @@ namespace Game.Tests
             Assert.Equal(1, sh.CheckIdNum("张三", "11010519491231002X"));
             Assert.Equal(2, sh.CheckIdNum("张三", "110105194912310021"));
 
-            Assert.True(SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 1)).Result);
-            Assert.False(SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 8)).Result);
-            Assert.True(SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 12)).Result);
+            Assert.True(await SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 1)));
+            Assert.False(await SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 8)));
+            Assert.True(await SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 12)));
         }
 
         [Fact]
