@@ -45,20 +45,34 @@ public class ResUpdate : MonoBehaviour
         else if (Array.Exists(_Files, f => !File.Exists(Root.LOCAL_RES_PATH + f)))
             UpdateCheckPanel._Instance.ShowSurePanel(2, "");
         else if (_ResVersion > PlayerPrefs.GetInt(ResVersionKey, 0))
-            UpdateCheckPanel._Instance.ShowSurePanel(1, string.Format("发现新资源（{0:F2}MB），是否下载？", DownloadSize() / 1048576.0));
+        {
+            long size = DownloadSize();
+            UpdateCheckPanel._Instance.ShowSurePanel(size < 0 ? 4 : 1, string.Format("发现新资源（{0:F2}MB），是否下载？", size / 1048576.0));
+        }
         else
+        {
+            Tip("资源已是最新");
             EnterGame();
+        }
     }
 
-    /// <summary>The bytes to download: each file's length as the server tells it.</summary>
+    /// <summary>The bytes to download: each file's length as the server tells it; -1 when a file cannot be had.</summary>
     long DownloadSize()
     {
         long size = 0;
         foreach (string f in _Files)
         {
-            var request = (HttpWebRequest)WebRequest.Create(Root.SERVER_RES_URL + f);
-            request.Method = "HEAD";
-            using (WebResponse response = request.GetResponse()) size += response.ContentLength;
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create(Root.SERVER_RES_URL + f);
+                request.Method = "HEAD";
+                using (WebResponse response = request.GetResponse()) size += response.ContentLength;
+            }
+            catch (WebException e)
+            {
+                Tip("资源下载失败：" + f + " " + e.Message);
+                return -1;
+            }
         }
         return size;
     }
@@ -86,6 +100,7 @@ public class ResUpdate : MonoBehaviour
         }
         PlayerPrefs.SetInt(ResVersionKey, _ResVersion);
         PlayerPrefs.Save();
+        Tip("资源下载完成");
         EnterGame();
     }
 
@@ -97,7 +112,7 @@ public class ResUpdate : MonoBehaviour
 
     void EnterGame()
     {
-        Tip("资源已是最新，进入游戏");
+        Tip("进入游戏");
         Root._Instance.gameObject.AddComponent<AddLuaScript>();
         Root._Instance.AddHotFixEnter();
     }
