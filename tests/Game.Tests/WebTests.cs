@@ -105,7 +105,8 @@ namespace Game.Tests
         {
             UpdateCheckPanel panel = Boot();
             panel.gameObject.AddComponent<ResUpdate>();
-            Assert.True(Host.RunUntil(Entered, 30));
+            Host.RunUntil(() => Entered() || panel._ShowSizeCon.selectedIndex == 4, 30);
+            Assert.True(Entered(), panel._TipTxt.text);
             foreach (string f in ListedFiles()) Assert.True(new FileInfo(Path.Combine(Persistent, f)).Length > 0, f);
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "HotFix_Project.dll")), File.ReadAllBytes(Path.Combine(Persistent, "HotFix_Project.dll")));
             Assert.Equal("100%", panel._ProBarTxt.text);
@@ -131,7 +132,8 @@ namespace Game.Tests
             Assert.DoesNotContain("（0.00MB）", panel._SurePanel.title);
 
             panel._SureBtn.onClick.Call();
-            Assert.True(Host.RunUntil(Entered, 30));
+            Host.RunUntil(() => Entered() || panel._ShowSizeCon.selectedIndex == 4, 30);
+            Assert.True(Entered(), panel._TipTxt.text);
             Assert.NotEqual("old", File.ReadAllText(Path.Combine(Persistent, "LuaToCSConfig.lua")));
             Assert.Equal(1, PlayerPrefs.GetInt("ResVersion"));
         }
