@@ -46,6 +46,8 @@ namespace Game.Tests
             Assert.Equal(made.OrderBy(g => g.GetInstanceID()), effects._Pool.OrderBy(g => g.GetInstanceID()));
             Assert.Equal(3, Logs.Count(l => l == "Log: yanzi结束播放"));
 
+            effects._PreName.Clear(); // the pick is random: name one that is pooled
+            effects.InitPrefabsName(made[0].GetComponent<JHEffect>()._PrefabsName);
             GameObject reused = effects.Create();
             Assert.Contains(reused, made);
             Assert.True(reused.activeSelf);
