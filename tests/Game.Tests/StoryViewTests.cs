@@ -153,7 +153,7 @@ namespace Game.Tests
             Assert.Contains("Log: CallLuaShowTip\t2\t发生错误\n[1102110101011]", Logs);
         }
 
-        [Fact(Skip = "waits for the web stand-in's test fixture")]
+        [Fact]
         public void Reading_shows_a_local_a_downloaded_or_a_missing_story()
         {
             Open("1500", "", "2");
