@@ -10,8 +10,6 @@ namespace MELNOTIX
     public interface IDebugerConsole
     {
         void Log(string msg);
-        void LogWarning(string msg);
-        void LogError(string msg);
     }
 
     /// <summary>
@@ -20,8 +18,6 @@ namespace MELNOTIX
     public class UnityDebugerConsole : IDebugerConsole
     {
         public void Log(string msg) { UnityEngine.Debug.Log(msg); }
-        public void LogWarning(string msg) { UnityEngine.Debug.LogWarning(msg); }
-        public void LogError(string msg) { UnityEngine.Debug.LogError(msg); }
     }
 
     /// <summary>
@@ -32,50 +28,35 @@ namespace MELNOTIX
     {
         public static bool EnableLog = false;
         public static bool EnableSave = false;
-        public static string LogFileDir = "";
-        public static string LogFileName = "";
+        private static string m_logFileDir = "";
+        private static string m_logFileName = "";
         private static IDebugerConsole m_console;
         private static readonly object m_lock = new object();
 
         public static void Init(string logFileDir, IDebugerConsole console)
         {
-            LogFileDir = logFileDir;
+            m_logFileDir = logFileDir;
             m_console = console;
-            LogFileName = "Debuger_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".log";
+            m_logFileName = "Debuger_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".log";
         }
 
         public static void Log(string format, params object[] args)
-        {
-            Write("[I]", args.Length > 0 ? string.Format(format, args) : format, m_console == null ? null : (Action<string>)m_console.Log);
-        }
-
-        public static void LogWarning(string format, params object[] args)
-        {
-            Write("[W]", args.Length > 0 ? string.Format(format, args) : format, m_console == null ? null : (Action<string>)m_console.LogWarning);
-        }
-
-        public static void LogError(string format, params object[] args)
-        {
-            Write("[E]", args.Length > 0 ? string.Format(format, args) : format, m_console == null ? null : (Action<string>)m_console.LogError);
-        }
-
-        private static void Write(string tag, string msg, Action<string> show)
         {
             if (!EnableLog)
             {
                 return;
             }
-            string line = DateTime.Now.ToString("HH:mm:ss.fff") + " " + tag + " " + msg;
-            if (show != null)
+            string line = DateTime.Now.ToString("HH:mm:ss.fff") + " [I] " + (args.Length > 0 ? string.Format(format, args) : format);
+            if (m_console != null)
             {
-                show(line);
+                m_console.Log(line);
             }
-            if (EnableSave && LogFileDir != "")
+            if (EnableSave && m_logFileDir != "")
             {
                 lock (m_lock)
                 {
-                    Directory.CreateDirectory(LogFileDir);
-                    File.AppendAllText(Path.Combine(LogFileDir, LogFileName), line + "\n", Encoding.UTF8);
+                    Directory.CreateDirectory(m_logFileDir);
+                    File.AppendAllText(Path.Combine(m_logFileDir, m_logFileName), line + "\n", Encoding.UTF8);
                 }
             }
         }

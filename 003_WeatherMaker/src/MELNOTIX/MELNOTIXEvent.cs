@@ -20,11 +20,6 @@ namespace MELNOTIX
             m_listeners.Remove(listener);
         }
 
-        public void RemoveAllListeners()
-        {
-            m_listeners.Clear();
-        }
-
         public void Invoke()
         {
             // A copy, so a listener may add or remove listeners while the event runs.
@@ -41,13 +36,5 @@ namespace MELNOTIX
     public static class MELNOTIXTime
     {
         public static DateTime DateTimeAppStart = DateTime.Now;
-
-        /// <summary>
-        /// Seconds since DateTimeAppStart.
-        /// </summary>
-        public static double SinceStart
-        {
-            get { return (DateTime.Now - DateTimeAppStart).TotalSeconds; }
-        }
     }
 }
