@@ -16,29 +16,21 @@ namespace FairyGUI
     {
         public object sender { get; internal set; }
         public object data { get; internal set; }
-        public string type { get; internal set; }
     }
 
     /// <summary>Callbacks of one event; Call(data) is how a host clicks.</summary>
     public class EventListener
     {
         readonly object owner;
-        readonly string type;
         readonly List<Delegate> callbacks = new List<Delegate>();
-        internal EventListener(object owner, string type) { this.owner = owner; this.type = type; }
+        internal EventListener(object owner) { this.owner = owner; }
         /// <summary>A callback already added is not added twice.</summary>
         public void Add(EventCallback0 cb) { callbacks.Remove(cb); callbacks.Add(cb); }
         public void Add(EventCallback1 cb) { callbacks.Remove(cb); callbacks.Add(cb); }
-        public void Remove(EventCallback0 cb) => callbacks.Remove(cb);
-        public void Remove(EventCallback1 cb) => callbacks.Remove(cb);
-        public void Set(EventCallback0 cb) { callbacks.Clear(); if (cb != null) callbacks.Add(cb); }
-        public void Set(EventCallback1 cb) { callbacks.Clear(); if (cb != null) callbacks.Add(cb); }
-        public void Clear() => callbacks.Clear();
-        public bool isEmpty => callbacks.Count == 0;
         public void Call() => Call(null);
         public void Call(object data)
         {
-            var context = new EventContext { sender = owner, data = data, type = type };
+            var context = new EventContext { sender = owner, data = data };
             foreach (Delegate d in callbacks.ToList())
             {
                 if (d is EventCallback0 c0) c0();
@@ -57,7 +49,7 @@ namespace FairyGUI
         {
             if (inst == null)
             {
-                var go = new GameObject("UITicker") { hideFlags = HideFlags.HideInHierarchy };
+                var go = new GameObject("UITicker");
                 DontDestroyOnLoad(go);
                 inst = go.AddComponent<UITicker>();
             }
@@ -75,14 +67,12 @@ namespace FairyGUI
         public float alpha = 1f;
         public bool touchable = true;
         public bool grayed;
-        public float x, y, width, height;
-        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
         public virtual string text { get; set; } = "";
         public virtual string icon { get; set; }
         public string resourceURL { get; internal set; }
         internal UIPackage package;
         EventListener onClickValue;
-        public EventListener onClick => onClickValue ??= new EventListener(this, "onClick");
+        public EventListener onClick => onClickValue ??= new EventListener(this);
         public bool isDisposed { get; private set; }
 
         public GComponent asCom => this as GComponent;
@@ -93,12 +83,8 @@ namespace FairyGUI
         public GTextField asTextField => this as GTextField;
         public GTextInput asTextInput => this as GTextInput;
         public GProgressBar asProgress => this as GProgressBar;
-        public GGraph asGraph => this as GGraph;
 
-        public void SetPosition(float x, float y, float z) { this.x = x; this.y = y; }
-        public void SetSize(float w, float h) { width = w; height = h; }
         public virtual void Dispose() { isDisposed = true; parent?.RemoveChild(this); }
-        public void RemoveFromParent() => parent?.RemoveChild(this);
 
         /// <summary>Reads what the package element sets: the common attributes, then the kind's own.</summary>
         internal virtual void Read(XElement e)
@@ -107,8 +93,6 @@ namespace FairyGUI
             if (e.Attribute("text") != null) text = (string)e.Attribute("text");
             if (e.Attribute("icon") != null) icon = (string)e.Attribute("icon");
             if (e.Attribute("visible") != null) visible = (bool)e.Attribute("visible");
-            x = (float?)e.Attribute("x") ?? 0; y = (float?)e.Attribute("y") ?? 0;
-            width = (float?)e.Attribute("width") ?? 100; height = (float?)e.Attribute("height") ?? 100;
         }
     }
 
@@ -118,7 +102,6 @@ namespace FairyGUI
         readonly List<Controller> controllers = new List<Controller>();
         readonly List<Transition> transitions = new List<Transition>();
         public int numChildren => children.Count;
-        public List<Controller> Controllers => controllers;
         public GObject GetChild(string name) => children.FirstOrDefault(c => c.name == name);
         public GObject GetChildAt(int index) => children[index];
         public int GetChildIndex(GObject child) => children.IndexOf(child);
@@ -135,7 +118,6 @@ namespace FairyGUI
             if (children.Remove(child)) child.parent = null;
             return child;
         }
-        public void RemoveChildren() { foreach (GObject c in children.ToList()) RemoveChild(c); }
         public Controller GetController(string name) => controllers.FirstOrDefault(c => c.name == name);
         public Transition GetTransition(string name) => transitions.FirstOrDefault(t => t.name == name);
         /// <summary>Disposes the children too and stops the transitions.</summary>
@@ -166,7 +148,7 @@ namespace FairyGUI
             {
                 switch (c.Name.LocalName)
                 {
-                    case "controller": controllers.Add(new Controller(c, this)); break;
+                    case "controller": controllers.Add(new Controller(c)); break;
                     case "transition": transitions.Add(new Transition(c, this)); break;
                     default: AddChild(UIPackage.Build(c, package)); break;
                 }
@@ -187,14 +169,12 @@ namespace FairyGUI
         public override string text { get => Title; set => Title = value; }
         public override string icon { get => Icon; set => Icon = value; }
         public string title { get => text; set => text = value; }
-        public bool selected;
     }
 
     public class GProgressBar : GComponent
     {
         public double value;
-        public double max = 100;
-        internal override void Read(XElement e) { base.Read(e); max = (double?)e.Attribute("max") ?? 100; value = (double?)e.Attribute("value") ?? 0; }
+        internal override void Read(XElement e) { base.Read(e); value = (double?)e.Attribute("value") ?? 0; }
     }
 
     public class GGraph : GObject { }
@@ -221,7 +201,7 @@ namespace FairyGUI
         public int frameCount = 1;
         public float interval = 0.1f;
         EventListener onPlayEndValue;
-        public EventListener onPlayEnd => onPlayEndValue ??= new EventListener(this, "onPlayEnd");
+        public EventListener onPlayEnd => onPlayEndValue ??= new EventListener(this);
 
         /// <summary>Plays frames start..end (-1 the last) times times (0 forever), stopping at endAt (-1 the end).</summary>
         public void SetPlaySettings(int start, int end, int times, int endAt)
@@ -254,7 +234,6 @@ namespace FairyGUI
         public Texture nativeTexture { get; }
         public NTexture(Texture texture) { nativeTexture = texture; }
         public int width => nativeTexture?.width ?? 0;
-        public int height => nativeTexture?.height ?? 0;
     }
 
     public class Image { public NTexture texture; }
@@ -316,11 +295,9 @@ namespace FairyGUI
         bool isVirtual;
         readonly List<GObject> pool = new List<GObject>();
         EventListener onClickItemValue;
-        public EventListener onClickItem => onClickItemValue ??= new EventListener(this, "onClickItem");
+        public EventListener onClickItem => onClickItemValue ??= new EventListener(this);
         public void SetVirtual() => isVirtual = true;
-        public bool IsVirtual => isVirtual;
         public int ChildIndexToItemIndex(int index) => index;
-        public int ItemIndexToChildIndex(int index) => index;
         public int numItems
         {
             get => isVirtual ? numItemsValue : numChildren;
@@ -344,21 +321,18 @@ namespace FairyGUI
         public GObject AddItemFromPool() => AddItemFromPool(null);
         public GObject AddItemFromPool(string url) => AddChild(GetFromPool(url));
         public void RemoveChildToPool(GObject child) { RemoveChild(child); pool.Add(child); }
-        public void RemoveChildrenToPool() { while (numChildren > 0) RemoveChildToPool(GetChildAt(0)); }
         internal override void Read(XElement e) { defaultItem = (string)e.Attribute("item"); base.Read(e); }
     }
 
     public class Controller
     {
         public readonly string name;
-        public readonly GComponent parent;
         readonly string[] pages;
         int selected;
         EventListener onChangedValue;
-        public EventListener onChanged => onChangedValue ??= new EventListener(this, "onChanged");
-        internal Controller(XElement e, GComponent parent)
+        public EventListener onChanged => onChangedValue ??= new EventListener(this);
+        internal Controller(XElement e)
         {
-            this.parent = parent;
             name = (string)e.Attribute("name");
             string p = (string)e.Attribute("pages") ?? "2";
             pages = int.TryParse(p, out int n) ? Enumerable.Range(0, n).Select(i => i.ToString()).ToArray() : p.Split(',');
@@ -376,7 +350,6 @@ namespace FairyGUI
                 onChanged.Call();
             }
         }
-        public string selectedPage { get => selected < 0 ? null : pages[selected]; set => selectedIndex = Array.IndexOf(pages, value); }
     }
 
     /// <summary>Plays for its duration (scaled by timeScale) on engine time, then calls back.</summary>
@@ -385,7 +358,6 @@ namespace FairyGUI
         public readonly string name;
         public float duration;
         public float timeScale = 1f;
-        public bool playing { get; private set; }
         int generation;
         readonly GComponent owner;
         internal Transition(XElement e, GComponent owner) { this.owner = owner; name = (string)e.Attribute("name"); duration = (float?)e.Attribute("duration") ?? 0.5f; }
@@ -393,19 +365,17 @@ namespace FairyGUI
         public void Play(PlayCompleteCallback onComplete)
         {
             int run = ++generation;
-            playing = true;
             float elapsed = 0f;
             UITicker.Add(() =>
             {
                 if (run != generation || owner.isDisposed) return false;
                 elapsed += Time.deltaTime * timeScale;
                 if (elapsed < duration) return true;
-                playing = false;
                 onComplete?.Invoke();
                 return false;
             });
         }
-        public void Stop() { generation++; playing = false; }
+        public void Stop() => generation++;
     }
 
     /// <summary>A package of components, read from a bundle's or a Resources file's &lt;package&gt; element.</summary>

@@ -104,7 +104,6 @@ namespace ILRuntime.Runtime.Intepreter
     public class ILIntepreter
     {
         public Enviorment.AppDomain AppDomain { get; }
-        public ILIntepreter(Enviorment.AppDomain domain) { AppDomain = domain; }
         public unsafe void Free(StackObject* esp) { }
         public static unsafe StackObject* PushObject(StackObject* esp, IList<object> mStack, object obj, bool isBox = true)
         {
@@ -130,7 +129,6 @@ namespace ILRuntime.CLR.TypeSystem
     public interface IType
     {
         Type TypeForCLR { get; }
-        string FullName { get; }
         IMethod GetMethod(string name, int paramCount, bool declaredOnly = false);
     }
 
@@ -152,9 +150,7 @@ namespace ILRuntime.CLR.TypeSystem
     /// <summary>A type of the main program, as a redirection sees it.</summary>
     public class CLRType : IType
     {
-        public CLRType(Type t) { TypeForCLR = t; }
         public Type TypeForCLR { get; }
-        public string FullName => TypeForCLR.FullName;
         public IMethod GetMethod(string name, int paramCount, bool declaredOnly = false)
         {
             MethodInfo m = TypeForCLR.GetMethods().FirstOrDefault(x => x.Name == name && x.GetParameters().Length == paramCount);
@@ -165,29 +161,16 @@ namespace ILRuntime.CLR.TypeSystem
 
 namespace ILRuntime.CLR.Method
 {
-    public interface IMethod
-    {
-        string Name { get; }
-        int ParameterCount { get; }
-        bool IsStatic { get; }
-    }
+    public interface IMethod { }
 
     public class ILMethod : IMethod
     {
         internal ILMethod(MethodInfo info) { Info = info; }
         public MethodInfo Info { get; }
-        public string Name => Info.Name;
-        public int ParameterCount => Info.GetParameters().Length;
-        public bool IsStatic => Info.IsStatic;
     }
 
     public class CLRMethod : IMethod
     {
-        public CLRMethod(MethodInfo info, IType[] genericArguments) { Info = info; GenericArguments = genericArguments; }
-        public MethodInfo Info { get; }
         public IType[] GenericArguments { get; }
-        public string Name => Info.Name;
-        public int ParameterCount => Info.GetParameters().Length;
-        public bool IsStatic => Info.IsStatic;
     }
 }

@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Spine
 {
     public class EventData { public string Name { get; } public float Time { get; } public EventData(string name, float time) { Name = name; Time = time; } }
-    public class Event { public EventData Data { get; } public float Time => Data.Time; public Event(EventData data) { Data = data; } }
+    public class Event { public EventData Data { get; } public Event(EventData data) { Data = data; } }
 
     public class Animation
     {

@@ -7,23 +7,19 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
         static readonly object gate = new object();
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) => Write(LogType.Log, "DrawRay " + start + " " + dir + " " + color + " " + duration);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) => Write(LogType.Log, "DrawLine " + start + " " + end + " " + color);
 
         static void Write(LogType type, object message, string stack = null)
         {
@@ -34,8 +30,8 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsEditor = 7, WindowsPlayer = 2, LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
     public static class Application
     {
@@ -45,15 +41,12 @@ namespace UnityEngine
         public static string persistentDataPath { get; private set; }
         public static string dataPath { get; private set; }
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-        public static string temporaryCachePath => Path.GetTempPath();
         /// <summary>Set by the host (player or test).</summary>
         public static string version { get; set; } = "0.0.1";
         public static string identifier { get; set; } = "com.example.battlef";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
-        public static bool runInBackground { get; set; }
         /// <summary>Every url that OpenURL was asked to open, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -106,25 +99,18 @@ namespace UnityEngine
         }
         static void Set(string key, object v) { values[key] = JsonSerializer.SerializeToElement(v); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) { values.Remove(key); Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
         public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(values));
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323, Mouse1 = 324 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum KeyCode { Escape = 27 }
+    public enum TouchPhase { Began, Moved }
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position, deltaPosition;
         public TouchPhase phase;
     }
@@ -157,18 +143,9 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
-        public static int sleepTimeout { get; set; }
     }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 }
@@ -179,9 +156,8 @@ namespace UnityEngine.SceneManagement
     {
         public Scene(string name) { this.name = name; }
         public string name { get; }
-        public bool IsValid() => name != null;
     }
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     /// <summary>Scenes are only names here: loading one destroys the root objects that DontDestroyOnLoad did not keep.</summary>
     public static class SceneManager
@@ -196,13 +172,7 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in GameObject.All.ToList())
                 if (go.transform.parent == null && !go.persistent) go.DestroyNow();
             active = sceneName;
-            foreach (GameObject go in GameObject.All) if (!go.persistent) go.sceneName = sceneName;
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            LoadScene(sceneName);
-            return new AsyncOperation();
         }
     }
 }

@@ -36,7 +36,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public IEnumerable<Object> LoadAll() => made.Values;
         internal void UnloadAll() { foreach (Object o in made.Values) o.DestroyNow(); made.Clear(); }
 
         Object Make(XElement e, Type t)
@@ -187,13 +186,11 @@ namespace UnityEngine
             return request;
         }
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             if (destroyed) throw new InvalidOperationException("The AssetBundle has been unloaded.");
             return source.Load(name, type);
         }
-        public string[] GetAllScenePaths() => source.Elements("scene").Select(e => (string)e.Attribute("name")).ToArray();
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects) source.UnloadAll();
@@ -220,7 +217,6 @@ namespace UnityEngine
             foreach (XElement b in element.Elements("bundle"))
                 deps[(string)b.Attribute("name")] = ((string)b.Attribute("dependencies") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries);
         }
-        public string[] GetAllAssetBundles() => deps.Keys.ToArray();
         public string[] GetDirectDependencies(string bundle) => deps.TryGetValue(bundle, out var d) ? d : new string[0];
         /// <summary>Every dependency, recursively, deepest first.</summary>
         public string[] GetAllDependencies(string bundle)

@@ -26,8 +26,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool mute;
-        public float volume = 1f;
         float startedAt = -1f;
         bool paused;
         readonly List<float> oneShotEnds = new List<float>();
@@ -41,7 +39,6 @@ namespace UnityEngine
         }
         float pausedAt;
         public void Pause() { if (startedAt >= 0f && !paused) { pausedAt = Now - startedAt; paused = true; } }
-        public void Stop() { startedAt = -1f; paused = false; oneShotEnds.Clear(); }
         public void PlayOneShot(AudioClip c) { if (c != null) oneShotEnds.Add(Now + c.length); }
     }
 
@@ -68,7 +65,6 @@ namespace UnityEngine
             return new AnimatorStateInfo("", 0f);
         }
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
     }
     public struct AnimatorStateInfo
     {
@@ -104,7 +100,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public MinMaxCurve rate => new MinMaxCurve { constantMin = ps.rateMin, constantMax = ps.rateMax };
-            public MinMaxCurve rateOverTime => rate;
         }
         public struct MinMaxCurve { public float constantMin, constantMax; }
     }
@@ -118,7 +113,6 @@ namespace UnityEngine
     /// <summary>An orthographic camera: screen points map to world points around the camera's position.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.gameObject.tag == "MainCamera");
         float Scale => 2f * orthographicSize / Screen.height;
@@ -131,8 +125,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public int sortingOrder;
-        public Material material;
-        public bool enabled = true;
     }
     public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer { public Sprite sprite; }
@@ -154,12 +146,10 @@ namespace UnityEngine
         public Ray2D(Vector2 origin, Vector2 direction) { this.origin = origin; this.direction = direction.normalized; }
         public Vector2 origin { get; set; }
         public Vector2 direction { get; set; }
-        public Vector2 GetPoint(float distance) => origin + direction * distance;
     }
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
     public static class Physics2D
@@ -173,7 +163,7 @@ namespace UnityEngine
             {
                 Vector2 p = origin + direction.normalized * d;
                 Collider2D hit = colliders.FirstOrDefault(c => c.OverlapPoint(p));
-                if (hit != null) return new RaycastHit2D { collider = hit, point = p };
+                if (hit != null) return new RaycastHit2D { collider = hit };
             }
             return default;
         }
@@ -183,7 +173,6 @@ namespace UnityEngine
     {
         static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
-        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), options);
     }
 
     public static class GUILayout
@@ -202,8 +191,6 @@ namespace UnityEngine
         public AndroidJavaObject(string name, params object[] args) { javaName = name; }
         public void Call(string method, params object[] args) => Record(method, args);
         public T Call<T>(string method, params object[] args) { Record(method, args); return default; }
-        public void CallStatic(string method, params object[] args) => Record(method, args);
-        public T CallStatic<T>(string method, params object[] args) { Record(method, args); return default; }
         public T GetStatic<T>(string field)
         {
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(javaName + "." + field);

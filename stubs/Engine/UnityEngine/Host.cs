@@ -54,7 +54,6 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return null;
         }
-        internal static bool Has(Type t, string method) => Find(t, method, 0) != null;
         static MethodInfo Find(Type type, string name, int count)
         {
             lock (methods)
@@ -117,14 +116,13 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingOn;
         float waitUntil;
         bool stepping;
         public bool isDone { get; private set; }
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
         internal void Stop() { isDone = true; owner.coroutines.Remove(this); }
 
@@ -134,7 +132,6 @@ namespace UnityEngine
             {
                 case null: return false;
                 case WaitForSeconds _: return Time.time < waitUntil;
-                case WaitForSecondsRealtime _: return Time.unscaledTime < waitUntil;
                 case CustomYieldInstruction c: return c.keepWaiting;
                 case AsyncOperation op: return !op.isDone;
                 case Coroutine co: return !co.isDone;
@@ -159,7 +156,6 @@ namespace UnityEngine
                     object y = top.Current;
                     waitingOn = y;
                     if (y is WaitForSeconds w) waitUntil = Time.time + w.seconds;
-                    else if (y is WaitForSecondsRealtime wr) waitUntil = Time.unscaledTime + wr.seconds;
                     else if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { stack.Push(nested); waitingOn = null; continue; }
                     else if (y is Coroutine || y is AsyncOperation || y is CustomYieldInstruction) { if (Waiting()) return; continue; }
                     return;
@@ -176,8 +172,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -185,48 +179,30 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        internal readonly float seconds;
-        readonly float end;
-        public WaitForSecondsRealtime(float time) { seconds = time; end = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < end;
-    }
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public partial class AsyncOperation : YieldInstruction
     {
         protected internal Func<bool> done = () => true;
         public bool isDone => done();
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0; timeScale = 1f; frameCount = 0; }
+        internal static void Reset() { deltaTime = time = unscaledTime = 0; timeScale = 1f; frameCount = 0; }
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt; unscaledTime += dt;
+            unscaledTime += dt;
             deltaTime = dt * timeScale; time += deltaTime;
             frameCount++;
         }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -14,7 +13,6 @@ namespace UnityEngine
         readonly int id = ++nextId;
         internal bool destroyed;
         public string name { get; set; } = "";
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => id;
         /// <summary>A destroyed object prints as "null".</summary>
@@ -55,13 +53,6 @@ namespace UnityEngine
         protected virtual Object CloneObject() => (Object)MemberwiseClone();
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T o = Instantiate(original);
-            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
-            go?.transform.SetParent(parent, false);
-            return o;
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T o = Instantiate(original);
@@ -92,30 +83,23 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52 }
-
     public partial class GameObject : Object
     {
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal bool persistent;
-        internal string sceneName;
         bool activeSelfValue = true;
         /// <summary>Objects loaded from an asset are templates: they live outside every scene and never run.</summary>
         internal bool isAsset;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             this.name = name;
             isAsset = asset;
             AddComponent<Transform>();
-            if (!asset) { sceneName = SceneManager.GetActiveScene().name; All.Add(this); }
+            if (!asset) All.Add(this);
         }
 
         public Transform transform => (Transform)components[0];
@@ -124,7 +108,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !isAsset && !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public Scene scene => new Scene(sceneName);
 
         public void SetActive(bool value)
         {
@@ -156,9 +139,7 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
@@ -228,11 +209,8 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         protected internal override bool IsDead => destroyed || (gameObject is GameObject g && g.destroyed);
 
@@ -327,32 +305,13 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.Where(c => c.root == routine).ToList()) co.Stop();
-        }
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine co in coroutines.ToList()) co.Stop(); }
-
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Host.Call(this, methodName);
-        }
 
         internal override void Deactivated()
         {
             StopAllCoroutines();
             base.Deactivated();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class Transform : Component, IEnumerable
@@ -388,7 +347,6 @@ namespace UnityEngine
             parentValue?.children.Remove(this);
             parentValue = p;
             p?.children.Add(this);
-            if (p != null) gameObject.sceneName = p.gameObject.sceneName;
             if (worldPositionStays) position = world;
             if (gameObject.activeInHierarchy != wasActive)
             {
@@ -407,7 +365,5 @@ namespace UnityEngine
             }
             return t;
         }
-        public void SetAsLastSibling() { if (parentValue != null) { parentValue.children.Remove(this); parentValue.children.Add(this); } }
-        public void Translate(Vector3 v) => localPosition += v;
     }
 }

@@ -14,7 +14,7 @@ namespace UnityEngine
         public byte[] Data;
         public string Error;
         public long Code;
-        public WebFetch(string url, HttpMethod method = null, HttpContent body = null)
+        public WebFetch(string url)
         {
             task = Task.Run(async () =>
             {
@@ -27,7 +27,7 @@ namespace UnityEngine
                         else { Error = "Cannot connect to destination host"; Data = new byte[0]; }
                         return;
                     }
-                    using var msg = new HttpRequestMessage(method ?? HttpMethod.Get, url) { Content = body };
+                    using var msg = new HttpRequestMessage(HttpMethod.Get, url);
                     using HttpResponseMessage res = await client.SendAsync(msg);
                     Code = (long)res.StatusCode;
                     Data = await res.Content.ReadAsByteArrayAsync();
@@ -45,63 +45,43 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
         internal WebFetch fetch;
-        readonly string method;
-        readonly HttpContent body;
         public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-        UnityWebRequest(string url, string method, HttpContent body = null) { this.url = url; this.method = method; this.body = body; }
+        UnityWebRequest(string url) { this.url = url; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
-        public static UnityWebRequest Post(string uri, WWWForm form) => new UnityWebRequest(uri, "POST", form.Content());
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            fetch = new WebFetch(url, new System.Net.Http.HttpMethod(method), body);
+            fetch = new WebFetch(url);
             downloadHandler.fetch = fetch;
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             op.done = () => fetch.IsDone;
             return op;
         }
         public bool isDone => fetch != null && fetch.IsDone;
         public string error => isDone ? fetch.Error : null;
-        public long responseCode => isDone ? fetch.Code : 0;
-        public bool isNetworkError => isDone && fetch.Error != null && fetch.Code == 0;
-        public bool isHttpError => isDone && fetch.Code >= 400;
-        public Result result => !isDone ? Result.InProgress : fetch.Error == null ? Result.Success : fetch.Code == 0 ? Result.ConnectionError : Result.ProtocolError;
         public void Dispose() { }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class DownloadHandler
     {
         internal WebFetch fetch;
         public byte[] data => fetch != null && fetch.IsDone ? fetch.Data : null;
         public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
-        public bool isDone => fetch != null && fetch.IsDone;
     }
 }
 
 namespace UnityEngine
 {
-    public class WWWForm
-    {
-        readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> fields = new();
-        public void AddField(string name, string value) => fields.Add(new(name, value));
-        internal HttpContent Content() => new FormUrlEncodedContent(fields);
-    }
-
     /// <summary>A request that starts when made; a coroutine (or a busy loop) waits for isDone.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly WebFetch fetch;
-        public string url { get; }
-        public WWW(string url) { this.url = url; fetch = new WebFetch(url); }
+        public WWW(string url) { fetch = new WebFetch(url); }
         public bool isDone => fetch.IsDone;
         public override bool keepWaiting => !isDone;
         public string error { get { if (!isDone) return null; return fetch.Error; } }
