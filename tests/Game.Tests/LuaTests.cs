@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -46,31 +44,19 @@ namespace Game.Tests
         [Fact]
         public void ReadStory_hands_local_downloaded_or_missing_text_to_lua()
         {
-            var server = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(RepoRoot, "stubs/Servers/bin/Debug/net10.0/Servers.dll"), "--port", "0" }, RedirectStandardOutput = true });
-            IWebProxy before = WebRequest.DefaultWebProxy;
-            try
-            {
-                WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.StandardOutput.ReadLine().Split(' ')[1]);
-                StartLua();
-                var help = Make<SystemHelp>();
-                Root.STORY_LOCAL_RES_PATH = Persistent + "/";
-                Root.STORY_SERVER_PATH = "http://cdn.example/StoreTxt/";
-                File.WriteAllText(Persistent + "/2.txt", "local text");
-                string served = File.ReadAllText(Path.Combine(RepoRoot, "stubs/Servers/www/cdn.example/StoreTxt/1.txt"));
+            StartLua();
+            var help = Make<SystemHelp>();
+            Root.STORY_LOCAL_RES_PATH = Persistent + "/";
+            Root.STORY_SERVER_PATH = "https://cdn.example/StoreTxt/";
+            File.WriteAllText(Persistent + "/2.txt", "local text");
+            string served = File.ReadAllText(Path.Combine(RepoRoot, "stubs/Servers/www/cdn.example/StoreTxt/1.txt"));
 
-                foreach (var (book, text) in new[] { ("1", served), ("2", "local text"), ("404", "查无此书") })
-                {
-                    help.ReadStory(book);
-                    Assert.True(Host.RunUntil(() => Logs.Contains("Log: CallLuaManager\tshuoshuren\t" + text), 10), book);
-                }
-                Assert.Equal(served, File.ReadAllText(Persistent + "/1.txt"));
-            }
-            finally
+            foreach (var (book, text) in new[] { ("1", served), ("2", "local text"), ("404", "查无此书") })
             {
-                WebRequest.DefaultWebProxy = before;
-                server.Kill();
-                server.WaitForExit();
+                help.ReadStory(book);
+                Assert.True(Host.RunUntil(() => Logs.Contains("Log: CallLuaManager\tshuoshuren\t" + text), 10), book);
             }
+            Assert.Equal(served, File.ReadAllText(Persistent + "/1.txt"));
         }
     }
 }
