@@ -28,8 +28,9 @@ public static class Program
         Host.Reset(data, Path.Combine(repo, "003_WeatherMaker"));
         Application.version = "0.0.1";
         Application.identifier = "com.example.battlef";
-        SceneManager.LoadScene("UpdateCheck");
+        SceneManager.LoadScene("Logo");
         BuildFirstScene();
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "UpdateCheck") BuildUpdateCheck(); };
 
         while (!Host.QuitRequested && Time.unscaledTime < seconds - 1e-4f)
         {
@@ -43,6 +44,11 @@ public static class Program
     /// <summary>The scene's objects are built inactive, their fields set, then switched on, so Awake sees the fields as a loaded scene would.</summary>
     static void BuildFirstScene()
     {
+        var logo = new GameObject("Logo");
+        logo.SetActive(false);
+        Panel(logo, "Logo");
+        logo.AddComponent<LogoPanelManager>();
+
         var main = new GameObject("GameManager");
         main.SetActive(false);
         var help = main.AddComponent<SystemHelp>();
@@ -50,17 +56,27 @@ public static class Program
         foreach (Type t in new[] { typeof(DebugManager), typeof(SDKManager), typeof(ABLoad), typeof(AudioManager), typeof(NetEvent), typeof(NetTips), typeof(ExceptionHandlerManager), typeof(Root) })
             main.AddComponent(t);
 
+        main.SetActive(true);
+        logo.SetActive(true);
+    }
+
+    /// <summary>The scene UpdateCheck, built when the logo has loaded it.</summary>
+    static void BuildUpdateCheck()
+    {
         var check = new GameObject("UpdateCheck");
         check.SetActive(false);
-        var panel = check.AddComponent<UIPanel>();
-        panel.packageName = "ResCommon";
-        panel.componentName = "UpdateCheck";
-        panel.packagePath = "FUI/ResCommon";
+        Panel(check, "UpdateCheck");
         check.AddComponent<VideoPlayer>();
         check.AddComponent<UpdateCheckPanel>();
         check.AddComponent<VersionIsUpdate>();
-
-        main.SetActive(true);
         check.SetActive(true);
+    }
+
+    static void Panel(GameObject go, string component)
+    {
+        var panel = go.AddComponent<UIPanel>();
+        panel.packageName = "ResCommon";
+        panel.componentName = component;
+        panel.packagePath = "FUI/ResCommon";
     }
 }

@@ -62,12 +62,15 @@ namespace Game.Tests
         public void ScreenClickEffectManager_shows_a_click_effect_where_clicked_and_reuses_it()
         {
             Bundles();
-            new GameObject("Stage Camera").AddComponent<Camera>().orthographicSize = 5f; // 108 pixels to a unit on 1080 lines
+            Root.FUIRoot(); // the UI starts: its stage makes the "Stage Camera" (108 pixels to a unit on 1080 lines)
             var clicks = Make<ScreenClickEffectManager>();
             Input.Click(0, new Vector3(Screen.width / 2f + 108f, Screen.height / 2f, 0f));
             Host.Frame();
             GameObject effect = clicks.transform.GetChild(0).gameObject;
             Assert.Equal(new Vector3(1f, 0f, 0f), effect.transform.position);
+            Input.Click(1, Input.mousePosition);
+            Host.Frame();
+            Assert.Equal(1, clicks.transform.childCount); // the left press is not replayed in the right click's frame
 
             Host.Run(0.5f); // the Click state lasts 0.4 s
             Assert.False(effect.activeSelf);
@@ -122,8 +125,8 @@ namespace Game.Tests
         public void WeatherMakerParticleCollisionScript_emits_explosions_at_each_hit()
         {
             var rain = new GameObject("Rain");
-            ParticleSystem drops = rain.AddComponent<ParticleSystem>();
             var script = rain.AddComponent<WeatherMakerParticleCollisionScript>();
+            ParticleSystem drops = rain.GetComponent<ParticleSystem>(); // required by the script, so it comes with it
             var boom = new GameObject("Explosion").AddComponent<ParticleSystem>();
             boom.rateMin = 2;
             boom.rateMax = 5;

@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FairyGUI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using Xunit;
 
@@ -13,16 +14,20 @@ namespace Game.Tests
         public void Player_builds_the_first_scene_and_runs_until_Application_Quit()
         {
             SystemHelp._Instance = null;
+            string first = null;
             var quit = Task.Run(() =>
             {
                 SpinWait.SpinUntil(() => SystemHelp._Instance != null, 10000);
+                Host.Post(() => first = SceneManager.GetActiveScene().name + " " + (GameObject.Find("Logo")?.GetComponent<LogoPanelManager>() != null));
+                SpinWait.SpinUntil(() => SceneManager.GetActiveScene().name == "UpdateCheck", 10000);
                 Host.Post(Application.Quit);
             });
             Assert.Equal(0, Program.Main(new[] { "--seconds", "30", "--data", Persistent }));
             quit.Wait();
+            Assert.Equal("Logo True", first);
             Assert.True(Host.QuitRequested);
-            Assert.InRange(Time.unscaledTime, 0.01f, 10f);
-            Assert.Equal("UpdateCheck", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.InRange(Time.unscaledTime, 1.95f, 3f); // the logo's transition t0 lasts 2 s
+            Assert.Equal("UpdateCheck", SceneManager.GetActiveScene().name);
             Assert.True(SystemHelp._Instance._DebugLog && SystemHelp._Instance._DebugABLoad);
             GameObject main = SystemHelp._Instance.gameObject;
             Assert.All(new[] { typeof(DebugManager), typeof(SDKManager), typeof(ABLoad), typeof(AudioManager), typeof(NetEvent), typeof(NetTips), typeof(ExceptionHandlerManager), typeof(Root) },

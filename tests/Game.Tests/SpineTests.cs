@@ -41,7 +41,6 @@ function CallBackSpineEvent(info, ani, ev) print('lua event ' .. (info and info.
         {
             var go = new GameObject(name);
             go.transform.SetParent(stage);
-            go.AddComponent<MeshRenderer>();
             var be = go.AddComponent<BattleSpineEvent>();
             m.Create(go, name, skin);
             m.InitSpineEvent(isPlayer, m.GetBattleSpineEvent(go));

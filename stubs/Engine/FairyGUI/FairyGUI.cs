@@ -58,6 +58,19 @@ namespace FairyGUI
         void Update() { foreach (var t in ticks.ToList()) if (!t()) ticks.Remove(t); }
     }
 
+    /// <summary>The stage starts with the UI's first package: it makes the camera the UI is seen through, "Stage Camera", kept across scene loads.</summary>
+    internal static class Stage
+    {
+        static Camera camera;
+        internal static void Instantiate()
+        {
+            if (camera != null) return;
+            var go = new GameObject("Stage Camera");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            camera = go.AddComponent<Camera>();
+        }
+    }
+
     public class GObject
     {
         public string name = "";
@@ -397,6 +410,7 @@ namespace FairyGUI
         {
             if (source == null) throw new ArgumentNullException("bundle");
             XElement e = source.Elements("package").FirstOrDefault() ?? throw new Exception("FairyGUI: no package in " + source.Path);
+            Stage.Instantiate();
             if (packages.TryGetValue((string)e.Attribute("name"), out UIPackage added)) return added;
             var pkg = new UIPackage { name = (string)e.Attribute("name") };
             foreach (XElement item in e.Elements()) pkg.items[(string)item.Attribute("name")] = item;

@@ -115,27 +115,21 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    /// <summary>Input as the host feeds it for the next frame.</summary>
+    /// <summary>Input as the host feeds it for the next frame: a press is down in that one frame.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        static readonly HashSet<int> buttonsDown = new HashSet<int>();
-        static int consumedFrame = -1;
+        static readonly Dictionary<KeyCode, int> keysDown = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<int, int> buttonsDown = new Dictionary<int, int>();
         public static Vector3 mousePosition { get; set; }
         public static Touch[] touches { get; set; } = new Touch[0];
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
-        public static bool GetKeyDown(KeyCode key) => Current(keysDown).Contains(key);
-        public static bool GetMouseButtonDown(int button) => Current(buttonsDown).Contains(button);
+        public static bool GetKeyDown(KeyCode key) => keysDown.TryGetValue(key, out int frame) && frame == Time.frameCount;
+        public static bool GetMouseButtonDown(int button) => buttonsDown.TryGetValue(button, out int frame) && frame == Time.frameCount;
         /// <summary>Presses a key for the next frame.</summary>
-        public static void PressKey(KeyCode key) { keysDown.Add(key); consumedFrame = Time.frameCount + 1; }
+        public static void PressKey(KeyCode key) => keysDown[key] = Time.frameCount + 1;
         /// <summary>Clicks a mouse button at a screen point for the next frame.</summary>
-        public static void Click(int button, Vector3 at) { mousePosition = at; buttonsDown.Add(button); consumedFrame = Time.frameCount + 1; }
-        static HashSet<T> Current<T>(HashSet<T> set)
-        {
-            if (Time.frameCount > consumedFrame) { keysDown.Clear(); buttonsDown.Clear(); }
-            return set;
-        }
+        public static void Click(int button, Vector3 at) { mousePosition = at; buttonsDown[button] = Time.frameCount + 1; }
         internal static void Reset() { keysDown.Clear(); buttonsDown.Clear(); touches = new Touch[0]; mousePosition = Vector3.zero; }
     }
 
@@ -147,7 +141,7 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+    public sealed class RequireComponent : Attribute { public readonly Type type; public RequireComponent(Type type) { this.type = type; } }
 }
 
 namespace UnityEngine.SceneManagement

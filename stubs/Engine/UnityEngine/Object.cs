@@ -130,6 +130,8 @@ namespace UnityEngine
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
                 throw new ArgumentException("AddComponent asking for invalid type " + type);
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(r.type) == null) AddComponent(r.type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             c.name = name;
