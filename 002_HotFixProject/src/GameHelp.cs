@@ -51,7 +51,10 @@ namespace HotFix_Project
                 // Timeout is 1000 ms. A slow server counts the same as a missing file.
                 request.Timeout = 1000;
                 // Only status 200 counts as existing. Any other outcome throws or compares false.
-                return ((HttpWebResponse)request.GetResponse()).StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK;
+                }
             }
             catch
             {

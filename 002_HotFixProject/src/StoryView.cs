@@ -771,16 +771,16 @@ namespace HotFix_Project
 
         IEnumerator SetStoryContentInfo(int storyId, string storyNname, string authorName, string cont)
         {
-            // cont is fixed when the coroutine starts, so the wait passes at once for any
-            // non-empty text.
-            yield return new WaitUntil(() => cont != null && cont != "");
+            // cont is fixed when the coroutine starts, so the wait passes at once for any text,
+            // an empty one included.
+            yield return new WaitUntil(() => cont != null);
             _BookName.text = storyNname;
             _ByName.text = authorName;
             _Txt.title = cont;
             _ShowStoryCon.selectedIndex = 1;
             // "查无此书" is the text ReadStory returns when neither a local nor a server file exists.
-            // In that case copy and reward are both hidden.
-            if (cont == "查无此书")
+            // In that case, and for an empty text, copy and reward are both hidden.
+            if (cont == "查无此书" || cont == "")
             {
                 ShowCopy(storyId, true);
                 ShowPayReward(storyId, true);

@@ -73,8 +73,8 @@ public class ABLoad : MonoBehaviour {
                 // calls skip the file load.
                 _UIABDict.Add(abName, myLoadedAssetBundle);
             }
-            SceneManager.LoadScene(scene);
         }
+        SceneManager.LoadScene(scene);
     }
 
     #region  UI类型
@@ -181,8 +181,8 @@ public class ABLoad : MonoBehaviour {
             }
 
             // GetAllDependencies returns the full recursive list, so one pass loads the whole
-            // chain. A missing manifest bundle gives a null reference here, which the catch turns
-            // into a null result.
+            // chain. A missing manifest bundle gives a null reference here, which the catch logs
+            // and turns into a null result.
             var Dependencies = assetBundles.LoadAsset<AssetBundleManifest>("AssetBundleManifest").GetAllDependencies(abName);
             foreach (string muName in Dependencies)
             {
@@ -216,6 +216,7 @@ public class ABLoad : MonoBehaviour {
         }
         catch (Exception e)
         {
+            SystemHelp._Instance.DebugError("AB包加载出错：{0} {1}", abName, e.Message);
             return null;
         }
 

@@ -384,11 +384,11 @@ public class BattleEffectManager : MonoBehaviour
             CreateEffect(_NotWait[0]);
             if (_NotWait.Count > 1)
             {
-                yield return new WaitForSeconds(float.Parse(_NotWait[1]._Nextfunc));
+                yield return new WaitForSeconds(float.Parse(_NotWait[1]._Nextfunc, System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {
-                yield return new WaitForSeconds(float.Parse(_NotWait[0]._Nextfunc));
+                yield return new WaitForSeconds(float.Parse(_NotWait[0]._Nextfunc, System.Globalization.CultureInfo.InvariantCulture));
             }
             if (_NotWait.Count > 0)
             {

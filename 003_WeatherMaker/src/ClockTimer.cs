@@ -28,6 +28,11 @@ using System.Threading;
         //计数
         public int _Count;
 
+        //后台计时器已走过的毫秒（系统定时器的触发间隔比1毫秒粗，按真实流逝的毫秒补足）
+        private readonly System.Diagnostics.Stopwatch _Watch = System.Diagnostics.Stopwatch.StartNew();
+        private long _Ticked;
+        private readonly object _Lock = new object();
+
         //构造
         public ClockTimer(bool isBack)
         {
@@ -102,18 +107,23 @@ using System.Threading;
         //重置时间
         public void ReSetTime()
         {
-            _Hour = 0;
-            _Minute = 0;
-            _Second = 0;
-            _TimeSpend = 0;
-            _Count = 0;
+            lock (_Lock)
+            {
+                _Hour = 0;
+                _Minute = 0;
+                _Second = 0;
+                _TimeSpend = 0;
+                _Count = 0;
+            }
         }
         
         //计时事件
         private void OnTimedEvent(object sender, System.Timers.ElapsedEventArgs e)
         {
             if(_IsBackTime)
-                UpdateTime();
+                lock (_Lock)
+                    for (; _Ticked < _Watch.ElapsedMilliseconds; _Ticked++)
+                        UpdateTime();
         }
         
         //更新时间

@@ -57,6 +57,7 @@ public class HotFixEnter : MonoBehaviour
             {
                 SystemHelp._Instance.DebugError(www.error);
                 Debug.Log("ExcelData加载出错");
+                yield break;
             }
             //加载完成，读取字节 = 数据流
             byte[] dll = www.bytes;
@@ -73,6 +74,7 @@ public class HotFixEnter : MonoBehaviour
             {
                 SystemHelp._Instance.DebugError(www.error);
                 Debug.Log("HotFix_Project加载出错");
+                yield break;
             }
             //加载完成，读取字节 = 数据流
             byte[] dll1 = www.bytes;
@@ -99,7 +101,8 @@ public class HotFixEnter : MonoBehaviour
             
             #region 通过程序域运行热更程序入口函数    Start刚启动执行的代码--下同
             HotFixHelp help = gameObject.AddComponent<HotFixHelp>();
-            _HotEnterMain.DebugService.StartDebugService(56000);   // 开启调试
+            if (Debug.isDebugBuild)
+                _HotEnterMain.DebugService.StartDebugService(56000);   // 开启调试（仅开发版）
             InitializeILRuntime();    // 开启热更新    HotReload
             OnHotFixLoaded();         //  程序域运行热更程序入口函数 
             #endregion
@@ -233,7 +236,7 @@ public class HotFixEnter : MonoBehaviour
         /// <param name="className"></param>
         public object HotInistClass(string className)
         {
-            return _HotEnterMain.Instantiate("HotFix_Project." + className, new object[] {233});
+            return _HotEnterMain.Instantiate("HotFix_Project." + className);
         }
         /// <summary>
         /// 设置CLR方法重定向

@@ -45,7 +45,8 @@ public class MELNOTIXLoader : GLoader
         }
         catch (Exception ex)
         {
-
+            SystemHelp._Instance.DebugError("AB包{0}/{1}加载出错：{2}", this.url, abName, ex.Message);
+            this.onExternalLoadFailed();
         }
     }
 

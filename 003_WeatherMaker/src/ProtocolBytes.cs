@@ -24,14 +24,14 @@ public class ProtocolBytes
     /// <returns></returns>
     public ProtocolBytes Decode(byte[] readbuff, int start, int length)
     {
-        // If the buffer does not end exactly at start + length, everything from start to the end
-        // of readbuff is copied instead. Example: a 20-byte buffer with start 4 and length 10
-        // gives a 16-byte copy.
+        // Copies length bytes from start. If the buffer ends before start + length, only the
+        // bytes from start to its end are copied. Example: a 10-byte buffer with start 4 and
+        // length 10 gives a 6-byte copy.
         ProtocolBytes protocol = new ProtocolBytes();
 
         Array.Resize(ref protocol.bytes, length);
 
-        if (readbuff.Length == start + length)
+        if (readbuff.Length >= start + length)
         {
             Array.Copy(readbuff, start, protocol.bytes, 0, length);
         }
@@ -254,12 +254,13 @@ public class ProtocolBytes
     public static int GetLength(string str)
     {
         // ASCIIEncoding turns every non-ASCII char into '?' (63), and each of those counts as 2.
-        // Example: "a中" gives 3. A literal '?' also counts as 2. A null str throws.
+        // Example: "a中" gives 3. A literal '?' is read as a space first, so it counts as 1. A null
+        // str throws.
         if (str.Length == 0)
             return 0;
         ASCIIEncoding ascii = new ASCIIEncoding();
         int tempLen = 0;
-        byte[] s = ascii.GetBytes(str);
+        byte[] s = ascii.GetBytes(str.Replace('?', ' '));
         for (int i = 0; i < s.Length; i++)
         {
             if ((int)s[i] == 63)

@@ -159,7 +159,7 @@ public class Root : MonoBehaviour
         }
 
         // Runs synchronously on the main thread, so Awake waits until the stop-info response
-        // arrives. If the request throws, the route fetch below is never reached.
+        // arrives. A failed request only leaves StopInfo as it was, so the route fetch below still runs.
         CallStopInfo();
         // The route list is only fetched when NetTips reports a network. Otherwise RoutePort stays
         // null until CallRoutePort or UpdateRoutePort runs.
@@ -236,6 +236,11 @@ public class Root : MonoBehaviour
         UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
         string result = request.downloadHandler.text;
+        // A failed request or an empty list leaves RoutePort as it was; UpdateRoutePort fetches it again.
+        if (request.error != null || result == "")
+        {
+            yield break;
+        }
 
         RoutePort = SystemHelp._Instance.SplitString(result, ";");
 
@@ -270,8 +275,15 @@ public class Root : MonoBehaviour
 
     public void CallStopInfo()
     {
-        string str = Get(SERVER_STOPINFO_URL);
-        StopInfo = SystemHelp._Instance.SplitString(str, ";");
+        try
+        {
+            string str = Get(SERVER_STOPINFO_URL);
+            StopInfo = SystemHelp._Instance.SplitString(str, ";");
+        }
+        catch (WebException e)
+        {
+            Debug.LogWarning(e.Message);
+        }
     }
 
     /// <summary>
@@ -280,7 +292,7 @@ public class Root : MonoBehaviour
     /// </summary>
     public void UpdateRoutePort()
     {
-        if (RoutePort.Length > 0)
+        if (RoutePort != null && RoutePort.Length > 0)
         {
             Debug.Log("现在申请的端口id" + CurrentRouteIndex + "列表长度" + (RoutePort.Length - 1));
             // The wrap check comes before the read, so a reply that shrank the list is only

@@ -188,7 +188,7 @@ public class SystemHelp : MonoBehaviour
     {
         if (_DebugDrawRay)
         {
-            Debug.DrawRay(ray.origin, ray.direction, Color.red, length);
+            Debug.DrawRay(ray.origin, ray.direction * length, Color.red);
         }
     }
 
@@ -630,7 +630,7 @@ public class SystemHelp : MonoBehaviour
 
     public float StringToFloat(string msg)
     {
-        return float.Parse(msg);
+        return float.Parse(msg, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -1075,6 +1075,12 @@ public class SystemHelp : MonoBehaviour
         List<string> allUrls = new List<string>();
         UnityWebRequest request = UnityWebRequest.Get(lognUrl);
         yield return request.SendWebRequest();
+        //拉取失败则清掉日期，下次进入游戏再拉
+        if (request.error != null)
+        {
+            PlayerPrefs.SetString("dataE", "");
+            yield break;
+        }
         string[] appinfo = request.downloadHandler.text.Split(',');
         if (appinfo[0].Split(':')[1] == "200")
         {
@@ -1135,21 +1141,22 @@ public class SystemHelp : MonoBehaviour
         try {
             string APP_KEY = "YOUR_APP_KEY";
             string appid = "YOUR_APP_ID";
+            string ts = GetTimeStamp().ToString();
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("appid", appid??"");   //appid
             parameters.Add("sign", "");    //sign，取下面的md5()
-            parameters.Add("ts", string.Format("{0}", GetTimeStamp().ToString()));    //ts
+            parameters.Add("ts", string.Format("{0}", ts));    //ts
                                                                                       //按#字典序的方式#将appid、ts和APP_KEY三个属性用"&"链接得到字符串
-            string tmpStr = string.Format("appid={0}&ts={1}", appid, GetTimeStamp().ToString()) + "&" + APP_KEY;
+            string tmpStr = string.Format("appid={0}&ts={1}", appid, ts) + "&" + APP_KEY;
             //对该链接串进行md5()得到的值即为sign属性的值。
             parameters["sign"] = GetMD5(tmpStr);
             string sign = parameters["sign"];
             //post请求 检测文本是否包含敏感词
-            string tmpParams = string.Format("appid={0}&sign={1}&ts={2}", appid, sign, GetTimeStamp().ToString());
+            string tmpParams = string.Format("appid={0}&sign={1}&ts={2}", appid, sign, ts);
             string url = "https://w.mobayx.com/test/matchService.do?" + tmpParams;
             Dictionary<string, string> parametersx = new Dictionary<string, string>();
-            parametersx.Add("toCheck", content??"");        //需要检测文本
+            parametersx.Add("toCheck", Uri.EscapeDataString(content??""));        //需要检测文本
             parametersx.Add("level", 1.ToString());     //检测等级，默认为1，范围是1~3
             parametersx.Add("byPinyin", true.ToString());   //是否拼音检测，默认true
             parametersx.Add("simpleMatch", true.ToString());//是否简易匹配，默认为true
@@ -1429,8 +1436,7 @@ public class SystemHelp : MonoBehaviour
         }
         else if (idNumber.Length == 15)
         {
-            CheckIDCard15(idNumber);
-            return -1;
+            return CheckIDCard15(idNumber);
         }
         else
         {
@@ -1496,7 +1502,7 @@ public class SystemHelp : MonoBehaviour
         {
             return -1;//省份验证
         }
-        string birth = idNumber.Substring(6, 6).Insert(4, "-").Insert(2, "-");
+        string birth = "19" + idNumber.Substring(6, 6).Insert(4, "-").Insert(2, "-");//15位号码的出生年份都是19xx
         DateTime time = new DateTime();
         if (DateTime.TryParse(birth, out time) == false)
         {
@@ -1581,6 +1587,10 @@ public class SystemHelp : MonoBehaviour
         catch (WebException ex)
         {
             httpResponse = (HttpWebResponse)ex.Response;
+            if (httpResponse == null)
+            {
+                return cvres;
+            }
         }
 
         result = new StreamReader(httpResponse.GetResponseStream(), Encoding.GetEncoding("utf-8")).ReadToEnd();
@@ -2649,13 +2659,13 @@ public class SystemHelp : MonoBehaviour
 
         WWW www = new WWW(url);
 
+        while (!www.isDone) ;  //看是不是加载完成
+
         if (www.error != null)
         {
             Debug.LogError("error while reading files : " + url);
             return null;
         }
-
-        while (!www.isDone) ;  //看是不是加载完成
         return www;
     }
 
@@ -2738,7 +2748,10 @@ public class SystemHelp : MonoBehaviour
             httpWebRequest.Method = "HEAD";
             httpWebRequest.Timeout = 1000;
 
-            return ((HttpWebResponse)httpWebRequest.GetResponse()).StatusCode == HttpStatusCode.OK;//webrequery中的状态等于找到的，说明存在
+            using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+            {
+                return response.StatusCode == HttpStatusCode.OK;//webrequery中的状态等于找到的，说明存在
+            }
         }
         catch (Exception)
         {
@@ -2798,7 +2811,7 @@ public class SystemHelp : MonoBehaviour
         //异步任务需要进行同步操作
         yield return new WaitUntil(() =>
         {
-            return txt != null && txt != "";
+            return txt != null;
         });
 
         //回调lua告诉他完成

@@ -16,17 +16,17 @@ public class UnityToXlua : MonoBehaviour
         List<string> test = new List<string>() { "" };
         test.RemoveAt(0);
         gameObject.activeSelf.Equals("");
-        GObject obj = null;
-        obj.alpha = 0.8f;  //失灵的
-        obj.touchable = true; //失灵
-        float.Parse("");
+        GObject obj = new GObject();
+        obj.alpha = 0.8f;
+        obj.touchable = true;
+        float.Parse("0");
         Camera.main.orthographicSize = 3.2f;
         Vector2 vector=new Vector2(0,0);
         Ray2D ray = new Ray2D();
         Debug.DrawRay(ray.origin,ray.direction,Color.blue);
         gameObject.transform.Find("");
         GameObject.Find("");
-        Application.Quit();
+        Action quit = Application.Quit;  //只引用，不退出
         
         string str = _Textt.Text;
         FindObjectOfType<NPC>();
@@ -34,11 +34,11 @@ public class UnityToXlua : MonoBehaviour
         Screen.height.Equals("");
         _this.GetTransition("name").Play();
         _this.GetChild("name").asList.onClickItem.Add(cl);
-        double seconds = (Convert.ToDateTime("") - Convert.ToDateTime("")).TotalSeconds;
+        double seconds = (Convert.ToDateTime("2000-01-01") - Convert.ToDateTime("2000-01-01")).TotalSeconds;
        
         DateTime.Now.ToString();
         int.Parse("1");
-        float.Parse("1.0");
+        float.Parse("1.0", System.Globalization.CultureInfo.InvariantCulture);
         transform.eulerAngles = Vector3.zero;
         GetComponent<SpriteMask>().frontSortingLayerID = 5;
     }

@@ -409,13 +409,15 @@ public class VersionIsUpdate : MonoBehaviour
             Req.Accept = "*/*";
             Req.Method = "GET";
             Req.ContentType = "text/html;charset=UTF-8";
-            HttpWebResponse response = (HttpWebResponse)Req.GetResponse();
-            Stream resStream = response.GetResponseStream();
-            StreamReader stream = new StreamReader(resStream, Encoding.GetEncoding("utf-8"));
-            model = JsonUtility.FromJson<PackageModel>(stream.ReadToEnd());
-            stream.Close();
-            resStream.Close();
-            response.Close();
+            using (HttpWebResponse response = (HttpWebResponse)Req.GetResponse())
+            {
+                Stream resStream = response.GetResponseStream();
+                StreamReader stream = new StreamReader(resStream, Encoding.GetEncoding("utf-8"));
+                model = JsonUtility.FromJson<PackageModel>(stream.ReadToEnd());
+                stream.Close();
+                resStream.Close();
+                response.Close();
+            }
         }
         catch (System.Exception)
         {

@@ -51,6 +51,13 @@ namespace Game.Tests
             int stopped = back._Count;
             Thread.Sleep(30);
             Assert.Equal(stopped, back._Count);
+
+            // The background clock keeps real time, however coarse the system timer's ticks are.
+            var real = new ClockTimer(true);
+            real.StartTime();
+            Thread.Sleep(2500);
+            real.DestoryTime();
+            Assert.InRange(real._Count, 2, 3);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Game.Tests
 
             Assert.Same(enter, HotFixEnter._Instance);
             Assert.Same(typeof(StoryView), enter._HotEnterMain.LoadedTypes["HotFix_Project.StoryView"].TypeForCLR);
-            Assert.Equal(56000, enter._HotEnterMain.DebugService.Port);
+            Assert.Equal(0, enter._HotEnterMain.DebugService.Port);   // a release player opens no debug port
             Assert.Equal(2, enter._HotEnterMain.Redirections.Count);
             Assert.Same(main, HotFixHelp._Instance.gameObject);
             Assert.NotNull(main.GetComponent<RegistHotMainBeHaviour>());
@@ -97,11 +97,12 @@ namespace Game.Tests
             GameObject main = Main();
 
             main.AddComponent<HotFixEnter>();
-            Assert.True(Host.RunUntil(() => Logs.Any(l => l.StartsWith("Exception"))));
+            Assert.True(Host.RunUntil(() => Logs.Contains("Log: HotFix_Project加载出错")));
+            Host.Run(0.2f);
 
             int at = Logs.IndexOf("Log: HotFix_Project加载出错");
             Assert.StartsWith("Error: ", Logs[at - 1]);
-            Assert.StartsWith("Error: ", Logs[at + 1]);
+            Assert.DoesNotContain(Logs, l => l.StartsWith("Exception"));
             Assert.Null(main.GetComponent<HotFixHelp>());
             Assert.Null(main.GetComponent<AppMain>());
         }

@@ -60,11 +60,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ProtocolBytes_Decode_copies_the_rest_when_the_length_does_not_end_the_buffer()
+        public void ProtocolBytes_Decode_copies_length_bytes_from_start()
         {
             byte[] buf = { 1, 2, 3, 4, 5, 6 };
             Assert.Equal(new byte[] { 3, 4, 5, 6 }, new ProtocolBytes().Decode(buf, 2, 4).bytes);
-            Assert.Equal(new byte[] { 2, 3, 4, 5, 6 }, new ProtocolBytes().Decode(buf, 1, 2).bytes);
+            Assert.Equal(new byte[] { 2, 3 }, new ProtocolBytes().Decode(buf, 1, 2).bytes);
             Assert.Equal(3, ProtocolBytes.GetLength("a中"));
         }
 

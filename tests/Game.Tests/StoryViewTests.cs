@@ -154,7 +154,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Reading_shows_a_local_a_downloaded_or_a_missing_story()
+        public void Reading_shows_a_local_a_downloaded_an_empty_or_a_missing_story()
         {
             Open("1500", "", "2");
             Local(2);
@@ -173,6 +173,10 @@ namespace Game.Tests
             Assert.True(Child("Panel2/Copy").visible);
             Assert.False(Child("Panel2/Pay").visible); // rewarded before, says the server
             Assert.True(Lua("CallYuedu\t2"));
+            File.WriteAllText(Path.Combine(Persistent, "2.txt"), "");
+            Read(1);
+            Assert.Equal("", Child("Panel2/Txt").text);
+            Assert.False(Child("Panel2/Copy").visible || Child("Panel2/Pay").visible);
 
             Click("Btn_1");
             Read(0);

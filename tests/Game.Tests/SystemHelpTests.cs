@@ -30,14 +30,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ID_cards_answer_the_age_for_a_valid_18_digit_number_and_minus_one_otherwise()
+        public void ID_cards_answer_the_age_for_a_valid_18_or_15_digit_number_and_minus_one_otherwise()
         {
             DateTime now = DateTime.Now, birth = new DateTime(1980, 6, 15);
             int age = now.Year - 1980 - (now < birth.AddYears(now.Year - 1980) ? 1 : 0);
             Assert.Equal(age, help.GetAge("1980-06-15"));
             Assert.Equal(age, help.CheckIDCard("110105198006150018"));
             Assert.Equal(age, help.CheckIDCard18("110105198006150018"));
-            Assert.Equal(-1, help.CheckIDCard("110105800615001"));
+            Assert.Equal(age, help.CheckIDCard("110105800615001"));
             Assert.Equal(-1, help.CheckIDCard("11010519800615"));
             Assert.Equal(-1, help.CheckIDCard("110105198006150015"));   // check digit
             Assert.Equal(-1, help.CheckIDCard("990105198006150018"));   // province

@@ -52,7 +52,7 @@ namespace Game.Tests
         static bool Entered() => Root._Instance.GetComponent<AddLuaScript>() != null && Root._Instance.GetComponent<HotFixEnter>() != null;
 
         [Fact]
-        public void Root_Awake_fetches_stop_info_and_routes_and_the_rotation_refetches_past_the_end()
+        public void Root_Awake_fetches_stop_info_and_routes_and_the_rotation_refetches_past_the_end_or_when_it_has_none()
         {
             Make<SystemHelp>();
             Root root = Make<Root>();
@@ -78,6 +78,21 @@ namespace Game.Tests
             Make<Root>();
             Host.Run(0.5f);
             Assert.Null(Root.RoutePort);
+            root.UpdateRoutePort();
+            Assert.Equal((6800, 1), (Root._RoutePort, Root.CurrentRouteIndex));
+
+            // A failed route list keeps the old one, and a failed stop-info request lets Awake go on.
+            Root.SERVER_RotuePort_URL = Cdn + "none.txt";
+            root.SynCallRoutePort();
+            Host.Run(0.5f);
+            Assert.Single(Root.RoutePort);
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Root.RoutePort = null;
+            try { Make<Root>(); } finally { WebRequest.DefaultWebProxy = proxy; }
+            Assert.True(Host.RunUntil(() => Root.RoutePort != null));
+            Assert.DoesNotContain(Logs, l => l.StartsWith("Exception"));
         }
 
         [Fact]
@@ -221,6 +236,10 @@ namespace Game.Tests
             Root._AppCode = "stand-in";
             Assert.Equal(1, sh.CheckIdNum("张三", "11010519491231002X"));
             Assert.Equal(2, sh.CheckIdNum("张三", "110105194912310021"));
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            try { Assert.Equal(501, sh.CheckIdNum("张三", "11010519491231002X")); }   // no answer at all
+            finally { WebRequest.DefaultWebProxy = proxy; }
 
             Assert.True(await SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 1)));
             Assert.False(await SystemHelp.IsHolidayByDate(new DateTime(2024, 10, 8)));

@@ -12,6 +12,8 @@ namespace UnityEngine
     public static class Debug
     {
         static readonly object gate = new object();
+        /// <summary>False: this player stands in for a release build.</summary>
+        public static bool isDebugBuild;
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
