@@ -49,6 +49,15 @@ namespace Game.Tests
         static string[] ListedFiles() =>
             File.ReadAllLines(Path.Combine(RepoRoot, "stubs/Servers/www/cdn.example/BFluffy/vdwjh.txt")).Skip(2).Where(l => l != "").ToArray();
 
+        /// <summary>A proxy at a port that nothing listens on, so a request through it gets no response at all.</summary>
+        static WebProxy DeadProxy()
+        {
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            return new WebProxy("http://localhost:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+        }
+
         static bool Entered() => Root._Instance.GetComponent<AddLuaScript>() != null && Root._Instance.GetComponent<HotFixEnter>() != null;
 
         [Fact]
@@ -87,7 +96,7 @@ namespace Game.Tests
             Host.Run(0.5f);
             Assert.Single(Root.RoutePort);
             IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            WebRequest.DefaultWebProxy = DeadProxy();
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Root.RoutePort = null;
             try { Make<Root>(); } finally { WebRequest.DefaultWebProxy = proxy; }
@@ -218,10 +227,7 @@ namespace Game.Tests
 
             // The service unreachable: the local words alone.
             IWebProxy proxy = WebRequest.DefaultWebProxy;
-            var closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("http://localhost:" + ((IPEndPoint)closed.LocalEndpoint).Port);
-            closed.Stop();
+            WebRequest.DefaultWebProxy = DeadProxy();
             try { Assert.Equal("坏蛋来了，**", sh.WordsToCheck("坏蛋来了，笨蛋")); }
             finally { WebRequest.DefaultWebProxy = proxy; }
         }
@@ -237,7 +243,7 @@ namespace Game.Tests
             Assert.Equal(1, sh.CheckIdNum("张三", "11010519491231002X"));
             Assert.Equal(2, sh.CheckIdNum("张三", "110105194912310021"));
             IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            WebRequest.DefaultWebProxy = DeadProxy();
             try { Assert.Equal(501, sh.CheckIdNum("张三", "11010519491231002X")); }   // no answer at all
             finally { WebRequest.DefaultWebProxy = proxy; }
 
