@@ -54,8 +54,9 @@ namespace Game.Tests
         {
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
-            return new WebProxy("http://localhost:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+            return new WebProxy("http://localhost:" + port);
         }
 
         static bool Entered() => Root._Instance.GetComponent<AddLuaScript>() != null && Root._Instance.GetComponent<HotFixEnter>() != null;
